@@ -1,0 +1,18 @@
+using Xamarin.Forms.Platform.Android;
+
+namespace ZenraTro.Droid.Effects
+{
+    class NoBorderEntryEffect : PlatformEffect
+    {
+        protected override void OnAttached()
+        {
+            var editText = Control as Android.Widget.EditText;
+            // A null background removes the border; Control must be an EditText.
+            editText.Background = null;
+        }
+
+        protected override void OnDetached()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenraTro.PageModels
+{
+    class BasePageModel
+    {
+        public BasePageModel()
+        {
+        }
+    }
+}

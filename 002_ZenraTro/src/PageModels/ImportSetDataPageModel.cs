@@ -1,0 +1,205 @@
+using System;
+using FreshMvvm;
+using System.Windows.Input;
+using System.Threading.Tasks;
+using ZenraTro.Services;
+using ZenraTro.Models;
+
+namespace ZenraTro.PageModels
+{
+    /// <summary>
+    /// Page model for adding a new import set or editing an existing one; Init decides which mode
+    /// applies from the data passed in.
+    /// </summary>
+    class ImportSetDataPageModel : FreshBasePageModel
+    {
+        protected ILocalRepository _localRepository;
+        protected IMobileImportManager _importManager;
+        protected Acr.UserDialogs.IUserDialogs _userDialogs;
+        bool _isNewImportSet;
+        string _confirmCaseId = string.Empty;
+        string _saveActionText = string.Empty;
+
+        public ImportSetDataPageModel(IMobileImportManager importManager, ILocalRepository localRepository, Acr.UserDialogs.IUserDialogs userDialogs)
+        {
+            _localRepository = localRepository;
+            _importManager = importManager;
+            _userDialogs = userDialogs;
+
+            // FreshAwaitCommand waits on the task source, so the command stays busy until the save
+            // has finished and the completion result is set.
+            SaveCommand = new FreshAwaitCommand(async (p, tcs) =>
+            {
+                await OnSave(p);
+                tcs.SetResult(true);
+            }, s => CanExecuteSave);
+
+            CancelCommand = new FreshAwaitCommand(async (p, tcs) =>
+            {
+                await OnCancel(p);
+                tcs.SetResult(true);
+            }, s => CanExecuteCancel);
+        }
+
+        public ImportSetModel ImportSet { get; set; }
+
+        #region "Setting labels"
+
+        public string CaseIdLabel { get { return AppConfig.Current.CaseIdLabel; } }
+        public string CaseIdPlaceholder { get { return AppConfig.Current.CaseIdPlaceholder; } }
+        public string ConfirmCaseIdLabel { get { return AppConfig.Current.ConfirmCaseIdLabel; } }
+        public string ImportSetDescriptionLabel { get { return AppConfig.Current.ImportSetDescriptionLabel; } }
+
+        public bool IsVisibleConfirmCaseId { get { return AppConfig.Current.IsVisibleConfirmCaseId; } }
+        public bool IsVisibleImportSetDesription { get { return AppConfig.Current.IsVisibleImportSetDescription; } }
+
+        #endregion
+
+        #region "Model Fields"
+
+        /// <summary>
+        /// Reads and writes go straight through to ImportSet, so edits change the passed-in model
+        /// even if the page is cancelled.
+        /// </summary>
+        public string CaseId
+        {
+            get { return ImportSet.CaseId; }
+            set
+            {
+                if (ImportSet.CaseId != value)
+                {
+                    ImportSet.CaseId = value;
+                    RaisePropertyChanged(nameof(CaseId));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Held only on the page model and never copied to ImportSet or checked before saving.
+        /// </summary>
+        public string ConfirmCaseId
+        {
+            get { return _confirmCaseId; }
+            set
+            {
+                if (_confirmCaseId != value)
+                {
+                    _confirmCaseId = value;
+                    RaisePropertyChanged(nameof(ConfirmCaseId));
+                }
+            }
+        }
+
+        public string ImportSetDescription
+        {
+            get { return ImportSet.Description; }
+            set
+            {
+                if (ImportSet.Description != value)
+                {
+                    ImportSet.Description = value;
+                    RaisePropertyChanged(nameof(ImportSetDescription));
+                }
+            }
+        }
+
+        #endregion
+
+        #region "Save and Cancel Buttons"
+
+        public string SaveActionText
+        {
+            get { return _saveActionText; }
+            set
+            {
+                if (_saveActionText != value)
+                {
+                    _saveActionText = value;
+                    RaisePropertyChanged(nameof(SaveActionText));
+                }
+            }
+        }
+
+        public bool IsNewImportSet
+        {
+            get { return _isNewImportSet; }
+            set
+            {
+                if (_isNewImportSet != value)
+                {
+                    _isNewImportSet = value;
+                    RaisePropertyChanged(nameof(IsNewImportSet));
+                }
+            }
+        }
+
+        public override void Init(object initData)
+        {
+            base.Init(initData);
+
+            // A null init means a new, empty set with the "Add" caption; an ImportSetModel means
+            // editing that instance in place with "Save". Any other type leaves ImportSet null,
+            // and the CaseId and description getters would then throw.
+            if (initData == null)
+            {
+                ImportSet = new ImportSetModel();
+                IsNewImportSet = true;
+                SaveActionText = "Add";
+            }
+            else if (initData is ImportSetModel)
+            {
+                this.ImportSet = (ImportSetModel)initData;
+                IsNewImportSet = false;
+                SaveActionText = "Save";
+            }
+        }
+
+        #endregion
+
+        #region "Cancel"
+
+        public ICommand CancelCommand { get; private set; }
+
+        private async Task OnCancel(object p)
+        {
+            // Pops without returning data, so the caller's ReverseInit receives nothing on cancel.
+            await CoreMethods.PopPageModel(false, true);
+        }
+
+        public bool CanExecuteCancel { get { return true; } }
+
+        #endregion
+
+        #region "Save"
+
+        public ICommand SaveCommand { get; private set; }
+
+        /// <summary>
+        /// A new set is created through the import manager, while an existing set is written
+        /// straight to the local repository; both paths then pop with ImportSet as the returned
+        /// data.
+        /// </summary>
+        private async Task OnSave(object p)
+        {
+            if (IsNewImportSet)
+            {
+                // The model returned by CreateImportSet only goes into this local options object,
+                // so the page pops with the ImportSet built here and not with the created model.
+                NewImportSetPageModel.InitOptions initOptions = new NewImportSetPageModel.InitOptions
+                {
+                    Model = await _importManager.CreateImportSet(ImportSet.CaseId, ImportSet.Description)
+                };
+            }
+            else
+            {
+                await _localRepository.SaveImportSetAsync(ImportSet);
+            }
+
+            await CoreMethods.PopPageModel(ImportSet, false, true);
+        }
+
+        public bool CanExecuteSave { get { return true; } }
+
+        #endregion
+    }
+}
