@@ -65,7 +65,16 @@ namespace ZenraTro.Controls {
             }
         }
 
+        /// <summary>
+        /// Raised when the shown recording changes to another one.
+        /// </summary>
+        public event EventHandler<AudioSlideChangedEventArgs> SlideChanged;
+
         async void OnPlayClicked(object sender, EventArgs e) {
+            await PlayAsync();
+        }
+
+        public async Task PlayAsync() {
             _audioPlayback?.StartPlayback();
             await Task.Delay(10);
         }
@@ -141,5 +150,9 @@ namespace ZenraTro.Controls {
             }
             return true;
         }
+    }
+
+    public class AudioSlideChangedEventArgs : EventArgs {
+        public int NewSlideIndex { get; set; }
     }
 }

@@ -563,6 +563,8 @@ namespace ZenraTro.PageModels
             get { return _audioPlayback; }
         }
 
+        public double ScrollPosition { get; set; }
+
         public int SelectedPhotoCount
         {
             get { return PhotoFileList.Where(f => f.IsSelected).Count(); }

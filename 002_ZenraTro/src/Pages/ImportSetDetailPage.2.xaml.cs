@@ -7,6 +7,16 @@ namespace ZenraTro.Pages
 {
     public partial class ImportSetDetailPage : ContentPage
     {
+        ImportSetDetailPage ThisPage;
+        StackLayout FieldListContainer;
+        FloatingEntry CaseIdEntry;
+        FloatingEntry ConfirmCaseIdEntry;
+        FloatingEntry DescriptionEntry;
+        StackLayout PhotoListContainer;
+        FlowListView PhotoFilesListView;
+        ListView AudioFileListView;
+        AudioPlayerControls PlayerControls;
+
         /// <summary>
         /// Builds the page in code; field order matters because bindings and templates reference
         /// these fields.
@@ -24,6 +34,12 @@ namespace ZenraTro.Pages
             PhotoFilesListView = new FlowListView();
             AudioFileListView = new ListView();
             PlayerControls = new AudioPlayerControls();
+
+            // The names the row templates look up.
+            INameScope nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("ThisPage", ThisPage);
+            nameScope.RegisterName("AudioFileListView", AudioFileListView);
 
             Title = "Import Details";
 
@@ -157,7 +173,7 @@ namespace ZenraTro.Pages
             FieldListContainer.Orientation = StackOrientation.Vertical;
             FieldListContainer.Padding = new Thickness(0);
             FieldListContainer.Margin = new Thickness(0);
-            FieldListContainer.SetBinding(VisualElement.IsVisibleProperty, "IsDetailVisible");
+            FieldListContainer.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleDetail");
 
             var caseIdFieldGrid = new Grid();
             caseIdFieldGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });

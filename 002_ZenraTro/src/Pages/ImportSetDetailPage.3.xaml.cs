@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,6 +10,7 @@ using DLToolkit.Forms.Controls;
 using ZenraTro.Helpers;
 using ZenraTro.Models;
 using ZenraTro.Effects;
+using ZenraTro.Controls;
 using FreshMvvm;
 using ZenraTro.PageModels;
 using Plugin.Media;
@@ -16,14 +18,19 @@ using Plugin.Media;
 
 namespace ZenraTro.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportSetDetailPage : ContentPage
     {
         ImportSetDetailPageModel importSetDetailPageModel { get { return (ImportSetDetailPageModel)BindingContext; } }
 
+        /// <summary>
+        /// Page for one import set; fields, photo and audio controls are built in
+        /// InitializeComponent.
+        /// </summary>
         public ImportSetDetailPage()
         {
-            InitializeComponent();
+            // Builds the controls; any use of named elements must come after this
+            // call.
+            InitializeComponent ();
 
             PhotoFilesListView.FlowColumnTemplate = CreatePhotoFileTemplate();
 
@@ -33,15 +40,15 @@ namespace ZenraTro.Pages
             {
                 if(AudioFileListView.ItemsSource != null)
                 {
-                    // The cast assumes the list view is always bound to a BindableList of import
-                    // set files; any other source type throws here.
-                    var sourceList = (BindableList<SurveyJSImportSetFile>)AudioFileListView.ItemsSource;
+                    // The cast assumes the list view is always bound to the list of the set's audio
+                    // files; any other source type throws here.
+                    var sourceList = (IList<ImportFileViewModel>)AudioFileListView.ItemsSource;
                     // An index past the end of the list is ignored, so nothing is selected or
                     // played for it.
                     if (e.NewSlideIndex < sourceList.Count)
                     {
                         var newIndex = e.NewSlideIndex;
-                        SurveyJSImportSetFile item = null;
+                        ImportFileViewModel item = null;
                         // With a single recording every in-range index maps to item 0; with
                         // several, the slide index is used directly as the list index.
                         if (sourceList.Count > 1)
@@ -52,7 +59,7 @@ namespace ZenraTro.Pages
                         {
                             item = sourceList[0];
                         }
-                        importSetDetailPageModel.SelectedAudio = item;
+                        importSetDetailPageModel.SelectedAudioFilePath = item.Model.LocalFilePath;
 
                         await PlayerControls.PlayAsync();
                     }
@@ -109,8 +116,8 @@ namespace ZenraTro.Pages
 
         public void Scroll_Changed(object sender, EventArgs e)
         {
-            // Mirrors the page's vertical scroll offset into the page model on every scroll event.
-            importSetDetailPageModel.ScrollPosition = ThisPage.ScrollY;
+            // Mirrors the scrolled view's vertical offset into the page model on every scroll event.
+            importSetDetailPageModel.ScrollPosition = ((ScrollView)sender).ScrollY;
         }
     }
 }

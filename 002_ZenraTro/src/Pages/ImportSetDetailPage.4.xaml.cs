@@ -4,7 +4,10 @@ using Xamarin.Forms;
 
 namespace ZenraTro.Pages {
   public partial class ImportSetDetailPage : ContentPage {
-    private sealed partial class ao {
+    private sealed partial class AudioFileTemplateLoader {
+      internal object[] parentValues;
+      internal ImportSetDetailPage root;
+
       internal object LoadDataTemplate() {
         // parentValues may be null or hold no ImportSetDetailPage. The binding sources below are
         // then null, and the command bindings resolve against the row item instead of the page
@@ -133,6 +136,14 @@ namespace ZenraTro.Pages {
         cell.View = grid;
         return cell;
       }
+    }
+
+    private sealed class PhotoFileTemplateLoader {
+      internal object[] parentValues;
+      internal ImportSetDetailPage root;
+
+      // Each photo cell is the page's own photo template.
+      internal object LoadDataTemplate() => root.CreatePhotoFileTemplate().CreateContent();
     }
   }
 }

@@ -15,15 +15,5 @@ namespace ZenraTro.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportSetDetailPage : ContentPage
     {
-        /// <summary>
-        /// Page for one import set; fields, photo and audio controls are declared in the XAML, not
-        /// here.
-        /// </summary>
-        public ImportSetDetailPage()
-        {
-            // Builds the controls declared in XAML; any use of named elements must come after this
-            // call.
-            InitializeComponent ();
-        }
     }
 }

@@ -6,12 +6,23 @@ using Xamarin.Forms.Xaml;
 
 namespace ZenraTro.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewImportSetPage : ContentPage
     {
         public NewImportSetPage()
         {
             InitializeComponent();
+
+            PhotoFilesListView.FlowColumnTemplate = CreatePhotoItemTemplate();
+            // Each audio row also offers Remove on a long press.
+            AudioFileListView.ItemTemplate = new DataTemplate(() =>
+            {
+                var cell = CreateAudioFileCell();
+                var removeAction = new MenuItem { Text = "Remove", IsDestructive = true };
+                removeAction.SetBinding(MenuItem.CommandProperty, new Binding("BindingContext.RemoveAudioCommand", source: this));
+                removeAction.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+                cell.ContextActions.Add(removeAction);
+                return cell;
+            });
 
             //set handler events
             MessagingCenter.Subscribe<object>(this, MessageServices.FocusCommentsTextBox, async (sender) =>

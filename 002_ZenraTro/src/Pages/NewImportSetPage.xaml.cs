@@ -13,11 +13,6 @@ namespace ZenraTro.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewImportSetPage : ContentPage
     {
-		public NewImportSetPage()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds one thumbnail cell per photo item; the item is the cell's binding context, so the
 		/// plain paths below resolve against it.

@@ -1,0 +1,10 @@
+namespace ZenraTro.BusinessLogic
+{
+    public static class Constants
+    {
+    }
+}
+
+namespace ZenraTro.BusinessLogic.LocalModels
+{
+}
