@@ -8,6 +8,11 @@ namespace ZenraTro.Droid
 {
     public class FileHelper : IFileHelper
     {
+        public string GetLocalFilePath(string filename)
+        {
+            return GetLocalDatabaseFilePath(filename);
+        }
+
         public string GetLocalDatabaseFilePath(string filename)
         {
             string path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);

@@ -18,7 +18,7 @@ namespace ZenraTro
             DLToolkit.Forms.Controls.FlowListView.Init();
 
             AppState.Current.Initialize();
-            AppState.Current.BaseUrl = "https://192.168.133.65:44308/api";
+            AppState.Current.BaseUrl = Environment.GetEnvironmentVariable("ZENRATRO_BASE_URL") ?? "https://192.168.133.65:44308/api";
 
             AppState.Current.SaveAsync();
 
@@ -74,7 +74,7 @@ namespace ZenraTro
         {
             // The repository, import manager, dialogs and app state must be registered before any
             // page model is resolved below, so their constructors can receive them.
-            LocalRepository repository = new LocalRepository(DependencyService.Get<IFileHelper>().GetLocalFilePath(AppConstants.LocalDatabaseFileName), false);
+            LocalRepository repository = new LocalRepository(DependencyService.Get<IFileHelper>().GetLocalDatabaseFilePath(AppConstants.LocalDatabaseFileName), false);
             FreshIOC.Container.Register<ILocalRepository>(repository);
             FreshIOC.Container.Register<IMobileImportManager, MobileImportManager>();
             FreshIOC.Container.Register<IUserDialogs>(UserDialogs.Instance);

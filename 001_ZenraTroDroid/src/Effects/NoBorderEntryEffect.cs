@@ -1,5 +1,7 @@
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(ZenraTro.Droid.Effects.NoBorderEntryEffect), nameof(ZenraTro.Droid.Effects.NoBorderEntryEffect))]
+
 namespace ZenraTro.Droid.Effects
 {
     class NoBorderEntryEffect : PlatformEffect

@@ -5,6 +5,8 @@ using System;
 using System.Linq;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(ZenraTro.Droid.Effects.ReturnKeyEffect), nameof(ZenraTro.Droid.Effects.ReturnKeyEffect))]
+
 namespace ZenraTro.Droid.Effects
 {
     [Preserve(AllMembers = true)]

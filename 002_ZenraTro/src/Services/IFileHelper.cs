@@ -12,5 +12,12 @@ namespace ZenraTro.Services
         /// <returns>本地路径</returns>
         string GetLocalFilePath(string filename);
 
+        /// <summary>
+        /// The path of the local database file.
+        /// </summary>
+        /// <param name="filename">文件名</param>
+        /// <returns>本地路径</returns>
+        string GetLocalDatabaseFilePath(string filename);
+
     }
 }

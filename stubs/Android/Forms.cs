@@ -1,0 +1,350 @@
+// Stand-in for Android (the Xamarin.Forms.Platform.Android part): Forms.Init sets Xamarin.Forms'
+// platform services as a phone's platform would: a main thread (a loop with its own
+// SynchronizationContext), timers, named sizes, RuntimePlatform "Android", the assemblies to scan
+// for [Dependency] and [ExportEffect], system resources, and Application.Properties kept in a file.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static Context Context { get; private set; }
+
+        internal static MainLoop Loop { get; private set; }
+
+        /// <summary>
+        /// Makes the calling thread the main thread.
+        /// </summary>
+        public static void Init(Context activity, Bundle bundle)
+        {
+            Context = activity;
+            Loop = new MainLoop();
+            SynchronizationContext.SetSynchronizationContext(Loop);
+            Device.PlatformServices = new AndroidPlatformServices(Loop);
+            Device.Info = new AndroidDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            Ticker.SetDefault(null);
+            DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+            DependencyService.Register<IDeserializer, Deserializer>();
+            Registrar.RegisterAll(Type.EmptyTypes);
+            HttpRequests.Watch();
+            IsInitialized = true;
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    /// <summary>
+    /// The main thread's loop: work posted to it and due timers run one at a time on the thread
+    /// that called Forms.Init.
+    /// </summary>
+    sealed class MainLoop : SynchronizationContext
+    {
+        readonly object _gate = new object();
+        readonly Queue<Action> _queue = new Queue<Action>();
+        readonly List<LoopTimer> _timers = new List<LoopTimer>();
+        readonly Stopwatch _clock = Stopwatch.StartNew();
+        TimeSpan _lastActivity;
+        long _poolCompleted;
+
+        public MainLoop()
+        {
+            ThreadId = Environment.CurrentManagedThreadId;
+        }
+
+        public int ThreadId { get; }
+
+        public bool IsQuitting { get; set; }
+
+        public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (Environment.CurrentManagedThreadId == ThreadId)
+            {
+                d(state);
+                return;
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                Enqueue(() =>
+                {
+                    try { d(state); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        public void Enqueue(Action action)
+        {
+            lock (_gate)
+            {
+                _queue.Enqueue(action);
+                Monitor.PulseAll(_gate);
+            }
+        }
+
+        /// <summary>
+        /// Runs the callback after each interval while it returns true. Timers of ongoing activity
+        /// (animations) keep the loop from counting as idle.
+        /// </summary>
+        public void StartTimer(TimeSpan interval, Func<bool> callback, bool isActivity = false)
+        {
+            lock (_gate)
+            {
+                _timers.Add(new LoopTimer { Due = _clock.Elapsed + interval, Interval = interval, Callback = callback, IsActivity = isActivity });
+                Monitor.PulseAll(_gate);
+            }
+        }
+
+        /// <summary>
+        /// Runs the next piece of posted work, else the next due timer; false when none is ready.
+        /// </summary>
+        public bool RunNext()
+        {
+            Action action = null;
+            LoopTimer timer = null;
+            lock (_gate)
+            {
+                if (_queue.Count > 0)
+                    action = _queue.Dequeue();
+                else
+                {
+                    timer = _timers.Where(t => t.Due <= _clock.Elapsed).OrderBy(t => t.Due).FirstOrDefault();
+                    _timers.Remove(timer);
+                }
+            }
+            if (action != null)
+            {
+                action();
+                _lastActivity = _clock.Elapsed;
+                return true;
+            }
+            if (timer == null)
+                return false;
+            if (timer.Callback())
+                StartTimer(timer.Interval, timer.Callback, timer.IsActivity);
+            if (timer.IsActivity)
+                _lastActivity = _clock.Elapsed;
+            return true;
+        }
+
+        /// <summary>
+        /// Idle when nothing ran here, on the thread pool or on the network for the quiet time.
+        /// </summary>
+        public bool IsIdle(TimeSpan quiet)
+        {
+            var completed = ThreadPool.CompletedWorkItemCount;
+            bool animating;
+            lock (_gate)
+                animating = _timers.Any(t => t.IsActivity);
+            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
+            ThreadPool.GetAvailableThreads(out var freeWorkers, out _);
+            if (completed != _poolCompleted || ThreadPool.PendingWorkItemCount > 0 || maxWorkers > freeWorkers || HttpRequests.InFlight > 0 || animating)
+            {
+                _poolCompleted = completed;
+                _lastActivity = _clock.Elapsed;
+                return false;
+            }
+            return _clock.Elapsed - _lastActivity >= quiet;
+        }
+
+        public void Wait(TimeSpan most)
+        {
+            lock (_gate)
+            {
+                if (_queue.Count == 0)
+                    Monitor.Wait(_gate, most);
+            }
+        }
+
+        class LoopTimer
+        {
+            public TimeSpan Due;
+            public TimeSpan Interval;
+            public Func<bool> Callback;
+            public bool IsActivity;
+        }
+    }
+
+    /// <summary>
+    /// Counts the HTTP requests under way, so the screen waits for their answers.
+    /// </summary>
+    static class HttpRequests
+    {
+        static int s_inFlight;
+        static int s_watching;
+
+        public static int InFlight => Volatile.Read(ref s_inFlight);
+
+        public static void Watch()
+        {
+            if (Interlocked.Exchange(ref s_watching, 1) == 1)
+                return;
+            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key == "System.Net.Http.Request")
+                            Interlocked.Increment(ref s_inFlight);
+                        else if (e.Key == "System.Net.Http.Response")
+                            Interlocked.Decrement(ref s_inFlight);
+                    }));
+            }));
+        }
+
+        class Observer<T> : IObserver<T>
+        {
+            readonly Action<T> _onNext;
+
+            public Observer(Action<T> onNext) => _onNext = onNext;
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
+            public void OnNext(T value) => _onNext(value);
+        }
+    }
+
+    class AndroidPlatformServices : IPlatformServices
+    {
+        readonly MainLoop _loop;
+
+        public AndroidPlatformServices(MainLoop loop) => _loop = loop;
+
+        public bool IsInvokeRequired => Environment.CurrentManagedThreadId != _loop.ThreadId;
+
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+        public string RuntimePlatform => Device.Android;
+
+        public void BeginInvokeOnMainThread(Action action) => _loop.Enqueue(action);
+
+        public Ticker CreateTicker() => new LoopTicker(_loop);
+
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+        public string GetHash(string input) => GetMD5Hash(input);
+
+        public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro: return 10;
+                case NamedSize.Small: return 14;
+                case NamedSize.Medium: return 17;
+                case NamedSize.Large: return 22;
+                case NamedSize.Title: return 24;
+                case NamedSize.Header: return 96;
+                default: return 14;
+            }
+        }
+
+        public Color GetNamedColor(string name) => Color.Default;
+
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException("No network streams on this phone.");
+
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on this phone.");
+
+        public void OpenUriAction(Uri uri) => Console.WriteLine($"(open {uri})");
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => _loop.StartTimer(interval, callback);
+
+        public void QuitApplication() => _loop.IsQuitting = true;
+
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+    }
+
+    /// <summary>
+    /// Animation frames every 16 ms on the main loop while enabled.
+    /// </summary>
+    class LoopTicker : Ticker
+    {
+        readonly MainLoop _loop;
+        int _generation;
+
+        public LoopTicker(MainLoop loop) => _loop = loop;
+
+        protected override void EnableTimer()
+        {
+            var generation = ++_generation;
+            _loop.StartTimer(TimeSpan.FromMilliseconds(16), () =>
+            {
+                if (generation != _generation)
+                    return false;
+                SendSignals();
+                return generation == _generation;
+            }, isActivity: true);
+        }
+
+        protected override void DisableTimer() => _generation++;
+    }
+
+    class AndroidDeviceInfo : DeviceInfo
+    {
+        public override Size PixelScreenSize => new Size(1080, 1920);
+        public override Size ScaledScreenSize => new Size(360, 640);
+        public override double ScalingFactor => 3;
+    }
+
+    class ResourcesProvider : ISystemResourcesProvider
+    {
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>
+    /// Keeps Application.Properties in PropertyStore.forms in the personal folder.
+    /// </summary>
+    class Deserializer : IDeserializer
+    {
+        static readonly object s_lock = new object();
+
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PropertyStore.forms");
+
+        static DataContractSerializer Serializer => new DataContractSerializer(typeof(Dictionary<string, object>));
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            lock (s_lock)
+            {
+                if (!File.Exists(FilePath))
+                    return Task.FromResult<IDictionary<string, object>>(null);
+                using (var stream = File.OpenRead(FilePath))
+                    return Task.FromResult((IDictionary<string, object>)Serializer.ReadObject(stream));
+            }
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            lock (s_lock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                using (var stream = File.Create(FilePath))
+                    Serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+            }
+            return Task.CompletedTask;
+        }
+    }
+}
