@@ -108,11 +108,13 @@ namespace Xamarin.Forms.Platform.Android
         /// Runs the callback after each interval while it returns true. Timers of ongoing activity
         /// (animations) keep the loop from counting as idle.
         /// </summary>
-        public void StartTimer(TimeSpan interval, Func<bool> callback, bool isActivity = false)
+        public void StartTimer(TimeSpan interval, Func<bool> callback, bool isActivity = false) => Add(interval, callback, isActivity, false);
+
+        void Add(TimeSpan interval, Func<bool> callback, bool isActivity, bool repeats)
         {
             lock (_gate)
             {
-                _timers.Add(new LoopTimer { Due = _clock.Elapsed + interval, Interval = interval, Callback = callback, IsActivity = isActivity });
+                _timers.Add(new LoopTimer { Due = _clock.Elapsed + interval, Interval = interval, Callback = callback, IsActivity = isActivity, Repeats = repeats });
                 Monitor.PulseAll(_gate);
             }
         }
@@ -143,24 +145,25 @@ namespace Xamarin.Forms.Platform.Android
             if (timer == null)
                 return false;
             if (timer.Callback())
-                StartTimer(timer.Interval, timer.Callback, timer.IsActivity);
+                Add(timer.Interval, timer.Callback, timer.IsActivity, true);
             if (timer.IsActivity)
                 _lastActivity = _clock.Elapsed;
             return true;
         }
 
         /// <summary>
-        /// Idle when nothing ran here, on the thread pool or on the network for the quiet time.
+        /// Idle when nothing ran here, on the thread pool or on the network for the quiet time, and
+        /// no new timer is about to fire; a timer that has repeated (a clock) does not count.
         /// </summary>
         public bool IsIdle(TimeSpan quiet)
         {
             var completed = ThreadPool.CompletedWorkItemCount;
-            bool animating;
+            bool waiting;
             lock (_gate)
-                animating = _timers.Any(t => t.IsActivity);
+                waiting = _timers.Any(t => t.IsActivity || !t.Repeats && t.Due - _clock.Elapsed < TimeSpan.FromSeconds(1));
             ThreadPool.GetMaxThreads(out var maxWorkers, out _);
             ThreadPool.GetAvailableThreads(out var freeWorkers, out _);
-            if (completed != _poolCompleted || ThreadPool.PendingWorkItemCount > 0 || maxWorkers > freeWorkers || HttpRequests.InFlight > 0 || animating)
+            if (completed != _poolCompleted || ThreadPool.PendingWorkItemCount > 0 || maxWorkers > freeWorkers || HttpRequests.InFlight > 0 || waiting)
             {
                 _poolCompleted = completed;
                 _lastActivity = _clock.Elapsed;
@@ -184,6 +187,7 @@ namespace Xamarin.Forms.Platform.Android
             public TimeSpan Interval;
             public Func<bool> Callback;
             public bool IsActivity;
+            public bool Repeats;
         }
     }
 

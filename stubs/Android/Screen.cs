@@ -106,13 +106,11 @@ namespace Xamarin.Forms.Platform.Android
         {
             while (!_loop.IsQuitting)
             {
+                Show();
                 if (_dialogs.Count > 0)
                     return true;
                 if (_loop.RunNext())
-                {
-                    Show();
                     continue;
-                }
                 if (_loop.IsIdle(Quiet))
                     return true;
                 _loop.Wait(TimeSpan.FromMilliseconds(10));
