@@ -193,13 +193,15 @@ namespace Xamarin.Forms.Platform.Android
                     return;
                 case ProgressBar bar:
                     if (!inTarget)
-                        _out.WriteLine($"    progress {bar.Progress:P0}");
+                        _out.WriteLine($"    progress {bar.Progress * 100:0}%");
                     return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
                         _out.WriteLine("    (busy)");
                     return;
                 case ListView list:
+                    if (list.IsPullToRefreshEnabled)
+                        Add("list: pull to refresh", list.IsEnabled, _ => list.BeginRefresh());
                     Rows(list);
                     return;
             }
@@ -405,7 +407,7 @@ namespace Xamarin.Forms.Platform.Android
                             parts.Add(Path.GetFileName(file.File));
                         return;
                     case ProgressBar bar:
-                        parts.Add($"progress {bar.Progress:P0}");
+                        parts.Add($"progress {bar.Progress * 100:0}%");
                         return;
                     case Button _:
                     case InputView _:

@@ -243,11 +243,12 @@ namespace ZenraTro.Tests
         }
 
         /// <summary>
-        /// The first page printed after the marker.
+        /// What the screen printed after the last time this input line was typed, up to the next
+        /// input; with no line, what it printed before the first input.
         /// </summary>
-        public static string Page(this string output, string marker)
+        public static string Page(this string output, string line = null)
         {
-            var after = output.After(marker);
+            var after = line == null ? output : output.Replace("\r", "").After($"\n> {line}\n");
             var end = after.IndexOf("\n> ", StringComparison.Ordinal);
             return end < 0 ? after : after.Substring(0, end);
         }

@@ -12,7 +12,7 @@ namespace ZenraTro.Tests
         {
             var screen = Phone.Run(BuiltProgram.ClosedUrl);
 
-            var home = screen.Page("=== RALNEZO Import ===");
+            var home = screen.Page();
             Assert.Contains("Demo User", home);
             Assert.Contains("Sample Agency", home);
             Assert.Contains("Demo Site", home);
@@ -27,7 +27,7 @@ namespace ZenraTro.Tests
             {
                 var screen = Phone.Run(server.ApiUrl);
 
-                var home = screen.Page("=== RALNEZO Import ===");
+                var home = screen.Page();
                 Assert.Contains("alice@example.org", home);
                 Assert.Contains("\"platformName\":\"Android\"", server.Get("/api/v1/devices/1"));
             }
@@ -45,7 +45,7 @@ namespace ZenraTro.Tests
                 server.SetStatus("REGISTERED");
                 var screen = phone.Run("2");
 
-                Assert.Contains("alice@example.org", screen.Page("> 2"));
+                Assert.Contains("alice@example.org", screen.Page("2"));
             }
         }
 
@@ -70,10 +70,10 @@ namespace ZenraTro.Tests
             {
                 var screen = Phone.Run(server.ApiUrl, "2 secret", "3 bob@example.org", "5", "", "1 bob", "4", "1", "5");
 
-                Assert.Contains("Registration is required to use this app", screen.Page("=== Registration ==="));
-                Assert.Contains("--- Registration Problem ---\nA user name is required", screen.Replace("\r", ""));
-                Assert.Contains("=== Registration ===", screen.Page("> 1 bob"));
-                Assert.Contains("bob@example.org", screen.Page("> 5").After("=== RALNEZO Import ==="));
+                Assert.Contains("Registration is required to use this app", screen.Page());
+                Assert.Contains("--- Registration Problem ---\nA user name is required", screen);
+                Assert.Contains("=== Registration ===", screen.Page("1 bob"));
+                Assert.Contains("bob@example.org", screen.Page("5").After("=== RALNEZO Import ==="));
                 Assert.Contains("\"profileHeader\":\"bob\"", server.Get("/api/v1/registrations/2"));
             }
         }
@@ -85,7 +85,7 @@ namespace ZenraTro.Tests
             {
                 var screen = Phone.Run(server.ApiUrl, "1");
 
-                Assert.Contains("=== Registration ===", screen.Page("> 1"));
+                Assert.True(screen.Page("1").Contains("=== Registration ==="), screen);
                 Assert.Contains("\"status\":\"UNREGISTERED\"", server.Get("/api/v1/registrations/1"));
             }
         }
