@@ -43,7 +43,6 @@ namespace Xamarin.Forms
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             DependencyService.Register<IDeserializer, Deserializer>();
             Registrar.RegisterAll(Type.EmptyTypes);
-            HttpRequests.Watch();
             IsInitialized = true;
         }
     }
@@ -58,11 +57,12 @@ namespace Xamarin.Forms.Platform.Android
     sealed class MainLoop : SynchronizationContext
     {
         readonly object _gate = new object();
-        readonly Queue<Action> _queue = new Queue<Action>();
+        readonly Queue<(Action Action, bool IsActivity)> _queue = new Queue<(Action, bool)>();
         readonly List<LoopTimer> _timers = new List<LoopTimer>();
         readonly Stopwatch _clock = Stopwatch.StartNew();
         TimeSpan _lastActivity;
-        long _poolCompleted;
+        bool _ticking;
+        int _operations;
 
         public MainLoop()
         {
@@ -95,11 +95,15 @@ namespace Xamarin.Forms.Platform.Android
 
         public override SynchronizationContext CreateCopy() => this;
 
+        /// <summary>
+        /// Work that a clock (a repeating timer) posts is part of that clock, not activity.
+        /// </summary>
         public void Enqueue(Action action)
         {
+            var isActivity = !_ticking || Environment.CurrentManagedThreadId != ThreadId;
             lock (_gate)
             {
-                _queue.Enqueue(action);
+                _queue.Enqueue((action, isActivity));
                 Monitor.PulseAll(_gate);
             }
         }
@@ -124,53 +128,56 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public bool RunNext()
         {
-            Action action = null;
+            (Action Action, bool IsActivity) work = (null, false);
             LoopTimer timer = null;
             lock (_gate)
             {
                 if (_queue.Count > 0)
-                    action = _queue.Dequeue();
+                    work = _queue.Dequeue();
                 else
                 {
                     timer = _timers.Where(t => t.Due <= _clock.Elapsed).OrderBy(t => t.Due).FirstOrDefault();
                     _timers.Remove(timer);
                 }
             }
-            if (action != null)
-            {
-                action();
-                _lastActivity = _clock.Elapsed;
-                return true;
-            }
-            if (timer == null)
+            if (work.Action == null && timer == null)
                 return false;
-            if (timer.Callback())
-                Add(timer.Interval, timer.Callback, timer.IsActivity, true);
-            if (timer.IsActivity)
+            var isActivity = work.Action != null ? work.IsActivity : timer.IsActivity || !timer.Repeats;
+            _ticking = !isActivity;
+            try
+            {
+                if (work.Action != null)
+                    work.Action();
+                else if (timer.Callback())
+                    Add(timer.Interval, timer.Callback, timer.IsActivity, true);
+            }
+            finally
+            {
+                _ticking = false;
+            }
+            if (isActivity)
                 _lastActivity = _clock.Elapsed;
             return true;
         }
 
         /// <summary>
-        /// Idle when nothing ran here, on the thread pool or on the network for the quiet time, and
-        /// no new timer is about to fire; a timer that has repeated (a clock) does not count.
+        /// Idle when no async void method of the app is under way (a command, an event handler),
+        /// nothing ran here for the quiet time, and no new timer is about to fire; a timer that
+        /// has repeated (a clock) does not count.
         /// </summary>
         public bool IsIdle(TimeSpan quiet)
         {
-            var completed = ThreadPool.CompletedWorkItemCount;
             bool waiting;
             lock (_gate)
                 waiting = _timers.Any(t => t.IsActivity || !t.Repeats && t.Due - _clock.Elapsed < TimeSpan.FromSeconds(1));
-            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
-            ThreadPool.GetAvailableThreads(out var freeWorkers, out _);
-            if (completed != _poolCompleted || ThreadPool.PendingWorkItemCount > 0 || maxWorkers > freeWorkers || HttpRequests.InFlight > 0 || waiting)
-            {
-                _poolCompleted = completed;
+            if (waiting || Volatile.Read(ref _operations) > 0)
                 _lastActivity = _clock.Elapsed;
-                return false;
-            }
             return _clock.Elapsed - _lastActivity >= quiet;
         }
+
+        public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
 
         public void Wait(TimeSpan most)
         {
@@ -188,45 +195,6 @@ namespace Xamarin.Forms.Platform.Android
             public Func<bool> Callback;
             public bool IsActivity;
             public bool Repeats;
-        }
-    }
-
-    /// <summary>
-    /// Counts the HTTP requests under way, so the screen waits for their answers.
-    /// </summary>
-    static class HttpRequests
-    {
-        static int s_inFlight;
-        static int s_watching;
-
-        public static int InFlight => Volatile.Read(ref s_inFlight);
-
-        public static void Watch()
-        {
-            if (Interlocked.Exchange(ref s_watching, 1) == 1)
-                return;
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                    {
-                        if (e.Key == "System.Net.Http.Request")
-                            Interlocked.Increment(ref s_inFlight);
-                        else if (e.Key == "System.Net.Http.Response")
-                            Interlocked.Decrement(ref s_inFlight);
-                    }));
-            }));
-        }
-
-        class Observer<T> : IObserver<T>
-        {
-            readonly Action<T> _onNext;
-
-            public Observer(Action<T> onNext) => _onNext = onNext;
-
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
-            public void OnNext(T value) => _onNext(value);
         }
     }
 

@@ -46,7 +46,7 @@ namespace Xamarin.Forms.Platform.Android
 
     sealed class TextScreen
     {
-        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(100);
         static List<(BindableProperty Command, BindableProperty Parameter)> s_longPressProperties;
 
         readonly Context _context;

@@ -254,3 +254,64 @@ namespace ZenraTro.Tests
         }
     }
 }
+
+namespace ZenraTro.Tests
+{
+    /// <summary>
+    /// The phone run in this process, for tests that reach into the app's own classes: the
+    /// script's strings are typed, its actions run on the app's main thread when reached and its
+    /// times pass while the app waits for input.
+    /// </summary>
+    static class InProcessPhone
+    {
+        public static string Run(string home, params object[] script)
+        {
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("ZENRATRO_BASE_URL", BuiltProgram.ClosedUrl);
+            var output = new StringWriter();
+            var (stdin, stdout) = (Console.In, Console.Out);
+            Exception error = null;
+            var phone = new Thread(() =>
+            {
+                try { global::Device.Phone.Launch("ZenraTroDroid"); }
+                catch (Exception e) { error = e; }
+            });
+            Console.SetIn(new ScriptReader(script.Append("quit")));
+            Console.SetOut(output);
+            try
+            {
+                phone.Start();
+                Assert.True(phone.Join(TimeSpan.FromMinutes(2)), output.ToString());
+            }
+            finally
+            {
+                Console.SetIn(stdin);
+                Console.SetOut(stdout);
+            }
+            Assert.True(error == null, $"{error}\n{output}");
+            return output.ToString();
+        }
+
+        class ScriptReader : TextReader
+        {
+            readonly System.Collections.Generic.Queue<object> _script;
+
+            public ScriptReader(System.Collections.Generic.IEnumerable<object> script) => _script = new System.Collections.Generic.Queue<object>(script);
+
+            public override string ReadLine()
+            {
+                while (_script.Count > 0)
+                {
+                    switch (_script.Dequeue())
+                    {
+                        case string line: return line;
+                        case Action action: action(); break;
+                        case TimeSpan time: Thread.Sleep(time); break;
+                    }
+                }
+                return null;
+            }
+        }
+    }
+}

@@ -213,6 +213,7 @@ namespace ZenraTro.Services
                 importFileModel.FileName = fileinfo.Name;
                 importFileModel.FileSize = fileinfo.Length;
                 importFileModel.Description = fileDescription;
+                importFileModel.DT_Created = DateTime.Now;
                 // A missing duration is stored as zero rather than null.
                 importFileModel.Duration = fileDuration ?? TimeSpan.FromMilliseconds(0);
 
