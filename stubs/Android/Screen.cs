@@ -89,6 +89,7 @@ namespace Xamarin.Forms.Platform.Android
                         break;
                     Handle(line.Trim());
                 }
+                _shown?.SendDisappearing();
                 _app.SendSleep();
             }
             finally

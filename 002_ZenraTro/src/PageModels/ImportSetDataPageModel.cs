@@ -51,7 +51,7 @@ namespace ZenraTro.PageModels
         public string ImportSetDescriptionLabel { get { return AppConfig.Current.ImportSetDescriptionLabel; } }
 
         public bool IsVisibleConfirmCaseId { get { return AppConfig.Current.IsVisibleConfirmCaseId; } }
-        public bool IsVisibleImportSetDesription { get { return AppConfig.Current.IsVisibleImportSetDescription; } }
+        public bool IsVisibleImportSetDescription { get { return AppConfig.Current.IsVisibleImportSetDescription; } }
 
         #endregion
 
