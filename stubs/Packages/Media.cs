@@ -59,7 +59,10 @@ namespace Plugin.Media
                 return null;
             var directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Pictures", options.Directory ?? string.Empty);
             Directory.CreateDirectory(directory);
-            var path = Path.Combine(directory, $"IMG_{DateTime.Now:yyyyMMdd_HHmmss_fff}{Path.GetExtension(source)}");
+            var name = $"IMG_{DateTime.Now:yyyyMMdd_HHmmss}";
+            var path = Path.Combine(directory, name + Path.GetExtension(source));
+            for (int n = 1; File.Exists(path); n++)
+                path = Path.Combine(directory, $"{name}_{n}{Path.GetExtension(source)}");
             File.Copy(source, path);
             return new MediaFile(path);
         }

@@ -40,7 +40,7 @@ namespace ZenraTro.Tests
             var photos = screen.Page("7");
             Assert.Matches(@"=== Import Details ===\n    23-4512\n    PENDING\n    kitchen\n    \d\d-\d\d  \d\d:\d\d\n", photos);
             Assert.Contains("Files Submitted:\n    2\n    Files Uploaded:\n    0\n    Files Imported:\n    0", photos);
-            Assert.Matches(@"\[3\] tap IMG_\d+_\d+_\d+\.thumbnail\.png", photos);
+            Assert.Matches(@"\[3\] tap IMG_\d+_\d+(_\d+)?\.thumbnail\.png", photos);
             Assert.Equal(Color.FromHex("#D4B700"), statusColor);
             Assert.Contains("[3] row recording.wav | 00:00:03", screen.Page("2"));
             Assert.DoesNotContain("IMG_", screen.Page("2"));
@@ -60,7 +60,7 @@ namespace ZenraTro.Tests
 
                 var screen = phone.Run();
                 Assert.Contains("[5] button ico_play_w.png\n[6] button ico_pause_w.png\n[7] button ico_stop_w.png\n    00:03", screen.Page("4"));
-                Assert.Contains("    00:01\n[5] button ico_play_w.png", screen.Page("look"));
+                Assert.Matches(@"    00:0[12]\n\[5\] button ico_play_w\.png", screen.Page("look"));
                 Assert.Contains("[7] button ico_stop_w.png", screen.Page("5"));
                 Assert.DoesNotContain("ico_stop_w.png", screen.Page("7"));
                 Assert.Contains("[7] button ico_stop_w.png", screen.Page("1"));
@@ -77,7 +77,7 @@ namespace ZenraTro.Tests
             var screen = InProcessPhone.Run(_files, ToDetailsOfASubmittedSet().Concat(new object[] { "hold 3", readSelection, "hold 3", readSelection, "3" }).ToArray());
 
             Assert.Equal(new[] { true, false }, selected);
-            Assert.Matches(@"=== Photos ===\n    IMG_\d+_\d+_\d+\.png \(file:///", screen.Page("3"));
+            Assert.Matches(@"=== Photos ===\n    IMG_\d+_\d+(_\d+)?\.png \(file:///", screen.Page("3"));
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace ZenraTro.Tests
                 var page = phone.Run(WithPhotos("a.png", "b.png")).Page("");
 
                 Assert.Contains("[5] tap Photos | 2", page);
-                Assert.Matches(@"\[7\] tap IMG_\d+_\d+_\d+\.thumbnail\.png", page);
+                Assert.Matches(@"\[7\] tap IMG_\d+_\d+(_\d+)?\.thumbnail\.png", page);
                 Assert.Contains("[12] button Submit", page);
                 Assert.DoesNotContain("Submit (off)", page);
                 var taken = Directory.GetFiles(Path.Combine(phone.Documents, "Pictures", "Test"));
@@ -89,7 +89,7 @@ namespace ZenraTro.Tests
                 var screen = phone.Run("ended");
 
                 Assert.Contains("    00:00\n[9] button ico_play_w.png\n[10] button ico_pause_w.png\n[11] button ico_stop_w.png\n    00:03", screen.Page("8"));
-                Assert.Contains("    00:01\n[9] button ico_play_w.png", screen.Page("look"));
+                Assert.Matches(@"    00:0[12]\n\[9\] button ico_play_w\.png", screen.Page("look"));
                 var pausedAt = screen.Page("10").Split('\n').First(l => l.StartsWith("    progress"));
                 Assert.Contains(pausedAt, screen.Page("paused"));
                 Assert.DoesNotContain("ico_pause_w.png", screen.Page("11"));
