@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using FreshMvvm;
 using Xamarin.Forms;
 using Xunit;
-using ZenraTro.Droid;
 using ZenraTro.Models;
 using ZenraTro.Services;
 
@@ -24,16 +22,7 @@ namespace ZenraTro.Tests
 
         public ImportManagerTests()
         {
-            Directory.CreateDirectory(Path.Combine(_home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", _home);
-            Environment.SetEnvironmentVariable("ZENRATRO_BASE_URL", BuiltProgram.ClosedUrl);
-            var start = new Thread(() =>
-            {
-                Forms.Init(new MainActivity(), null);
-                new App();
-            });
-            start.Start();
-            start.Join();
+            InProcessPhone.InitForms(_home, () => new App());
             _manager = FreshIOC.Container.Resolve<IMobileImportManager>();
             _repository = FreshIOC.Container.Resolve<ILocalRepository>();
         }

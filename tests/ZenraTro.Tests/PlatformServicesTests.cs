@@ -29,18 +29,6 @@ namespace ZenraTro.Tests
     {
         readonly string _home = BuiltProgram.NewFolder();
 
-        /// <summary>
-        /// Xamarin.Forms set up by the launcher activity, with the personal folder in this home.
-        /// </summary>
-        void InitForms()
-        {
-            Directory.CreateDirectory(System.IO.Path.Combine(_home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", _home);
-            var start = new Thread(() => Forms.Init(new MainActivity(), null));
-            start.Start();
-            start.Join();
-        }
-
         [Fact]
         public void PlaybackFollowsTheFileAndTheClockAndFinishesAfterStopOrTheEnd()
         {
@@ -146,7 +134,7 @@ namespace ZenraTro.Tests
         [Fact]
         public void FileHelperPathsAreInThePersonalFolder()
         {
-            InitForms();
+            InProcessPhone.InitForms(_home);
             var documents = System.IO.Path.Combine(_home, "Documents");
 
             Assert.Equal(System.IO.Path.Combine(documents, "app.db3"), DependencyService.Get<IFileHelper>().GetLocalDatabaseFilePath("app.db3"));
@@ -240,7 +228,7 @@ namespace ZenraTro.Tests
         [Fact]
         public void ThumbnailFitsWithinTheAskedSizeAndNoImageMakesNone()
         {
-            InitForms();
+            InProcessPhone.InitForms(_home);
             var images = DependencyService.Get<IImageService>();
             var small = System.IO.Path.Combine(_home, "small.png");
             using (var bitmap = new SKBitmap(100, 50))

@@ -264,6 +264,24 @@ namespace ZenraTro.Tests
     /// </summary>
     static class InProcessPhone
     {
+        /// <summary>
+        /// Xamarin.Forms set up as the launcher activity does, without the screen, with the
+        /// personal folder in this home; then the action, on that same thread.
+        /// </summary>
+        public static void InitForms(string home, Action then = null)
+        {
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("ZENRATRO_BASE_URL", BuiltProgram.ClosedUrl);
+            var start = new Thread(() =>
+            {
+                Xamarin.Forms.Forms.Init(new ZenraTro.Droid.MainActivity(), null);
+                then?.Invoke();
+            });
+            start.Start();
+            start.Join();
+        }
+
         public static string Run(string home, params object[] script)
         {
             Directory.CreateDirectory(home);
