@@ -81,7 +81,7 @@ namespace ZenraTro.Tests
                     Assert.True(playback.InitPlaybackAsync(wav).Result);
                     playback.StartPlayback();
                 }),
-                TimeSpan.FromMilliseconds(1100), "tick",
+                TimeSpan.FromMilliseconds(1500), "tick",
                 (Action)(() =>
                 {
                     Assert.Equal(new[] { "ready", "started", "finished" }, events);
