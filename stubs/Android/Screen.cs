@@ -129,13 +129,13 @@ namespace Xamarin.Forms.Platform.Android
             if (main == null)
                 return;
             var modals = main.Navigation.ModalStack;
-            foreach (var page in new[] { main }.Concat(modals).SelectMany(p => p is NavigationPage nav ? new[] { p }.Concat(nav.Pages) : new[] { p }))
-                page.IsPlatformEnabled = true;
             var shown = modals.LastOrDefault() ?? main;
             while (shown is IPageContainer<Page> container && container.CurrentPage != null)
                 shown = container.CurrentPage;
             if (shown == _shown)
                 return;
+            foreach (var page in new[] { main }.Concat(modals).SelectMany(p => p is NavigationPage nav ? new[] { p }.Concat(nav.Pages) : new[] { p }))
+                page.IsPlatformEnabled = true;
             var gone = _shown;
             _shown = shown;
             gone?.SendDisappearing();

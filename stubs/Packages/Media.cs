@@ -3,7 +3,6 @@
 // under the options' Directory, as the camera app would.
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
@@ -75,12 +74,7 @@ namespace Plugin.Media
 
         static async Task<string> AskForImage(string title)
         {
-            var answer = await Device.InvokeOnMainThreadAsync(() =>
-            {
-                var main = Application.Current.MainPage;
-                var page = main.Navigation.ModalStack.LastOrDefault() ?? main;
-                return page.DisplayPromptAsync(title, "Image file", "OK", "Cancel", "path");
-            });
+            var answer = await Device.InvokeOnMainThreadAsync(() => Acr.UserDialogs.FormsUserDialogs.ShownPage.DisplayPromptAsync(title, "Image file", "OK", "Cancel", "path"));
             return string.IsNullOrWhiteSpace(answer) || !File.Exists(answer.Trim()) ? null : Path.GetFullPath(answer.Trim());
         }
     }
