@@ -34,9 +34,9 @@ namespace ZenraTro.Droid
             if (!File.Exists(filePath))
                 return TimeSpan.FromMilliseconds(0);
 
+            MediaMetadataRetriever mmr = new MediaMetadataRetriever();
             try
             {
-                MediaMetadataRetriever mmr = new MediaMetadataRetriever();
                 mmr.SetDataSource(filePath);
                 string durationStr = mmr.ExtractMetadata(MetadataKey.Duration);
 
@@ -47,6 +47,10 @@ namespace ZenraTro.Droid
             {
                 Debug.WriteLine(ex.Message);
                 return TimeSpan.FromMilliseconds(0);
+            }
+            finally
+            {
+                mmr.Release();
             }
         }
     }

@@ -16,7 +16,8 @@ namespace ZenraTro
 
                 if (parameter != null) {
                     
-                    Enum.TryParse ((string)parameter, true, out gridType);
+                    if (!Enum.TryParse ((string)parameter, true, out gridType))
+                        gridType = GridUnitType.Star;
                 }
 
                 if (value != null) {

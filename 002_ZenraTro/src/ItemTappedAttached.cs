@@ -35,8 +35,9 @@ namespace ZenraTro
 
             if (listView != null) {
                 
-                // A handler is added each time the value changes, so changing the value several
-                // times runs the command several times for one tap.
+                // Removed before it is added, so the list keeps one handler however often the
+                // value changes.
+                listView.ItemTapped -= OnItemTapped;
                 listView.ItemTapped += OnItemTapped;
             }
         }

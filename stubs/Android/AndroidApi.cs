@@ -348,6 +348,8 @@ namespace Android.Media
         }
 
         public string ExtractMetadata(MetadataKey key) => key == MetadataKey.Duration ? WaveFile.DurationMs(_path)?.ToString() : null;
+
+        public void Release() => _path = null;
     }
 
     static class WaveFile

@@ -77,6 +77,9 @@ namespace ZenraTro.Tests
             var screen = InProcessPhone.Run(_files, ToDetailsOfASubmittedSet().Concat(new object[] { "hold 3", readSelection, "hold 3", readSelection, "3" }).ToArray());
 
             Assert.Equal(new[] { true, false }, selected);
+            var held = screen.Replace("\r", "").Split("\n> hold 3\n");
+            Assert.Contains("Selected Photos", held[1]);
+            Assert.DoesNotContain("Selected Photos", held[2]);
             Assert.Matches(@"=== Photos ===\n    IMG_\d+_\d+(_\d+)?\.png \(file:///", screen.Page("3"));
         }
 
@@ -96,13 +99,18 @@ namespace ZenraTro.Tests
         [Fact]
         public void DataPageAddsANewSetOrSavesTheEditedOneAndCancelReturnsNothing()
         {
+            object dataPage = null;
+            Action keepDataPage = () => dataPage = Shown.BindingContext;
             var screen = InProcessPhone.Run(_files, "12",
-                OpenDataPage(() => null), "add", "1 23-1", "2 23-1", "3 first", "5", "added",
+                OpenDataPage(() => null), keepDataPage, "add", "1 23-1", "2 23-9", "2 23-1", "3 first", "5", "added",
                 OpenDataPage(ListedSet), "edit", "1 23-2", "2 23-2", "5", "saved",
                 OpenDataPage(ListedSet), "cancel", "1 23-3", "4", "6");
 
             Assert.Contains("[1] entry YY-######: \n", screen.Page("add"));
             Assert.Contains("[5] button Add", screen.Page("add"));
+            Assert.Contains("[5] button Add (off)", screen.Page("2 23-9"));
+            var added = (ImportSetModel)dataPage.GetType().GetProperty("ImportSet").GetValue(dataPage);
+            Assert.Equal(("23-1", "NEW"), (added.CaseId, added.Status));
             Assert.Contains("row 23-1 | 0 Files | NEW", screen.Page("added"));
             Assert.Contains("[1] entry YY-######: 23-1", screen.Page("edit"));
             Assert.Contains("[5] button Save", screen.Page("edit"));

@@ -100,11 +100,12 @@ namespace ZenraTro.Tests
         {
             using (var phone = PhoneWith(("23-1", "PENDING")))
             {
-                var screen = phone.Run("12", "1", "11", "1", "8 23-77", "9 23-78", "9 23-77", "10 seventy", "12", "back", "6");
+                var screen = phone.Run("12", "1", "11", "1", "8 23-77", "9 23-78", "10 seventy", "9 23-77", "12", "back", "6");
 
                 Assert.Contains("[12] button Add (off)", screen.Page("1"));
                 Assert.DoesNotContain("Add Import", screen.Page("11"));
                 Assert.Contains("[12] button Add (off)", screen.Page("9 23-78"));
+                Assert.Contains("[12] button Add (off)", screen.Page("10 seventy"));
                 Assert.Contains("=== New Import Set ===\n    23-77\n    seventy\n    NEW", screen.Page("12"));
                 Assert.Contains("row 23-77 | 0 Files | NEW", screen.Page("6"));
             }

@@ -49,6 +49,20 @@ namespace ZenraTro.Tests
             Assert.Equal((file.LocalImportFileId, photo, "front door"), (stored.LocalImportFileId, stored.LocalFilePath, stored.Description));
             Assert.Equal(1, (await _repository.GetImportSetsByRegistrationIdAsync(1)).Single().FileCount);
             Assert.True(File.Exists(stored.LocalThumbnailFilePath));
+            Assert.Equal(file.LocalImportFileId, Assert.Single(await _repository.GetImportFilesByImportSetGUID(set.ImportSetGUID)).LocalImportFileId);
+        }
+
+        [Fact]
+        public async Task RegisterGivesTheCreatedRegistrationAndNoneWhenTheServerRefuses()
+        {
+            using (var server = new Server())
+            {
+                AppState.Current.BaseUrl = server.ApiUrl;
+                var manager = (IMobileImportManager)Activator.CreateInstance(typeof(App).Assembly.GetType("ZenraTro.Services.MobileImportManager"), _repository);
+
+                Assert.Equal("bob", (await manager.Register(new NewRegistrationDto { DeviceId = 1, UserName = "bob", UserPassword = "secret" })).ProfileHeader);
+                Assert.Null(await manager.Register(new NewRegistrationDto { DeviceId = 1, UserPassword = "secret" }));
+            }
         }
 
         [Fact]

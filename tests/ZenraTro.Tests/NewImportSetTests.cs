@@ -167,13 +167,14 @@ namespace ZenraTro.Tests
         public void EditSavesAValidConfirmedCaseIdAndCancelKeepsTheOld()
         {
             var screen = Phone.Run(BuiltProgram.ClosedUrl, "3 23-4512", "4 23-4512", "5 old", "6", "",
-                "1", "2 33-9", "3 33-9", "2 24-99", "4 new", "6", "1", "2 25-1", "3 25-1", "5");
+                "1", "2 33-9", "3 33-9", "2 24-99", "4 new", "3 24-99", "6", "1", "2 25-1", "3 25-1", "5");
 
             var panel = screen.Page("1");
             Assert.Contains("[2] entry YY-######: 24-99", panel.Replace("25-1", "24-99"));
             Assert.Contains("[6] button Save (off)", screen.Page("3 33-9"));
             Assert.Contains("[6] button Save (off)", screen.Page("2 24-99"));
-            Assert.Contains("[6] button Save\n", screen.Page("4 new"));
+            Assert.Contains("[6] button Save (off)", screen.Page("4 new"));
+            Assert.Contains("[6] button Save\n", screen.Page("3 24-99"));
             Assert.Contains("    24-99\n    new\n", screen.Page("6"));
             Assert.Contains("    24-99\n    new\n", screen.Page("5"));
             Assert.DoesNotContain("25-1", screen.Page("5").Split("[1]")[0]);

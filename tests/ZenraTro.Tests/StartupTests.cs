@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace ZenraTro.Tests
@@ -18,6 +21,18 @@ namespace ZenraTro.Tests
             Assert.Contains("Demo Site", home);
             Assert.Contains("[9] tap 0 | New", home);
             Assert.Contains("[12] tap 0 | All", home);
+        }
+
+        [Fact]
+        public void AServerThatDropsEachRequestCountsAsUnavailable()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() => { while (true) using (var client = listener.AcceptTcpClient()) _ = client.GetStream().Read(new byte[4096]); }) { IsBackground = true }.Start();
+
+            var screen = Phone.Run($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/api");
+
+            Assert.Contains("Demo User", screen.Page());
         }
 
         [Fact]

@@ -45,8 +45,6 @@ namespace ZenraTro.Helpers
 
     public static class DeviceHelper
     {
-        public static Task RunOnMainThreadAsync(Task task) => Device.InvokeOnMainThreadAsync(() => task);
-
         public static Task RunOnMainThreadAsync(Func<Task> action) => Device.InvokeOnMainThreadAsync(action);
     }
 

@@ -66,6 +66,7 @@ namespace ZenraTro.Models
         {
             var file = new ImportFileModel();
             file.LocalImportSetId = LocalImportSetId;
+            file.ImportSetGUID = ImportSetGUID;
             file.ImportFileGUID = Guid.NewGuid();
             FileCount += 1;
             IsDirty = true;

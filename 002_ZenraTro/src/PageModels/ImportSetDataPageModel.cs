@@ -19,6 +19,7 @@ namespace ZenraTro.PageModels
         bool _isNewImportSet;
         string _confirmCaseId = string.Empty;
         string _saveActionText = string.Empty;
+        (string CaseId, string Description) _originalValues;
 
         public ImportSetDataPageModel(IMobileImportManager importManager, ILocalRepository localRepository, Acr.UserDialogs.IUserDialogs userDialogs)
         {
@@ -27,10 +28,17 @@ namespace ZenraTro.PageModels
             _userDialogs = userDialogs;
 
             // FreshAwaitCommand waits on the task source, so the command stays busy until the save
-            // has finished and the completion result is set.
+            // has finished and the completion result is set, also when the save fails.
             SaveCommand = new FreshAwaitCommand(async (p, tcs) =>
             {
-                await OnSave(p);
+                try
+                {
+                    await OnSave(p);
+                }
+                catch (Exception ex)
+                {
+                    await _userDialogs.AlertAsync(ex.Message, "Save Problem");
+                }
                 tcs.SetResult(true);
             }, s => CanExecuteSave);
 
@@ -58,8 +66,8 @@ namespace ZenraTro.PageModels
         #region "Model Fields"
 
         /// <summary>
-        /// Reads and writes go straight through to ImportSet, so edits change the passed-in model
-        /// even if the page is cancelled.
+        /// Reads and writes go straight through to ImportSet; Cancel puts back the values that an
+        /// edited set came with.
         /// </summary>
         public string CaseId
         {
@@ -70,12 +78,14 @@ namespace ZenraTro.PageModels
                 {
                     ImportSet.CaseId = value;
                     RaisePropertyChanged(nameof(CaseId));
+                    ((FreshAwaitCommand)SaveCommand).ChangeCanExecute();
                 }
             }
         }
 
         /// <summary>
-        /// Held only on the page model and never copied to ImportSet or checked before saving.
+        /// Held only on the page model and never copied to ImportSet; Save needs it to match the
+        /// case id when it is shown.
         /// </summary>
         public string ConfirmCaseId
         {
@@ -86,6 +96,7 @@ namespace ZenraTro.PageModels
                 {
                     _confirmCaseId = value;
                     RaisePropertyChanged(nameof(ConfirmCaseId));
+                    ((FreshAwaitCommand)SaveCommand).ChangeCanExecute();
                 }
             }
         }
@@ -138,8 +149,8 @@ namespace ZenraTro.PageModels
             base.Init(initData);
 
             // A null init means a new, empty set with the "Add" caption; an ImportSetModel means
-            // editing that instance in place with "Save". Any other type leaves ImportSet null,
-            // and the CaseId and description getters would then throw.
+            // editing that instance in place with "Save", its case id already confirmed. Any other
+            // type leaves ImportSet null, and the CaseId and description getters would then throw.
             if (initData == null)
             {
                 ImportSet = new ImportSetModel();
@@ -149,6 +160,8 @@ namespace ZenraTro.PageModels
             else if (initData is ImportSetModel)
             {
                 this.ImportSet = (ImportSetModel)initData;
+                _originalValues = (ImportSet.CaseId, ImportSet.Description);
+                ConfirmCaseId = ImportSet.CaseId;
                 IsNewImportSet = false;
                 SaveActionText = "Save";
             }
@@ -163,6 +176,8 @@ namespace ZenraTro.PageModels
         private async Task OnCancel(object p)
         {
             // Pops without returning data, so the caller's ReverseInit receives nothing on cancel.
+            if (!IsNewImportSet)
+                (ImportSet.CaseId, ImportSet.Description) = _originalValues;
             await CoreMethods.PopPageModel(false, true);
         }
 
@@ -175,20 +190,19 @@ namespace ZenraTro.PageModels
         public ICommand SaveCommand { get; private set; }
 
         /// <summary>
-        /// A new set is created through the import manager, while an existing set is written
-        /// straight to the local repository; both paths then pop with ImportSet as the returned
-        /// data.
+        /// A new set is created through the import manager, and the created model becomes
+        /// ImportSet, while an existing set is written straight to the local repository; both
+        /// paths then pop with ImportSet as the returned data.
         /// </summary>
         private async Task OnSave(object p)
         {
             if (IsNewImportSet)
             {
-                // The model returned by CreateImportSet only goes into this local options object,
-                // so the page pops with the ImportSet built here and not with the created model.
                 NewImportSetPageModel.InitOptions initOptions = new NewImportSetPageModel.InitOptions
                 {
                     Model = await _importManager.CreateImportSet(ImportSet.CaseId, ImportSet.Description)
                 };
+                ImportSet = initOptions.Model;
             }
             else
             {
@@ -198,7 +212,7 @@ namespace ZenraTro.PageModels
             await CoreMethods.PopPageModel(ImportSet, false, true);
         }
 
-        public bool CanExecuteSave { get { return true; } }
+        public bool CanExecuteSave { get { return !IsVisibleConfirmCaseId || string.Compare(CaseId, ConfirmCaseId, true) == 0; } }
 
         #endregion
     }

@@ -53,9 +53,10 @@ namespace ZenraTro.PageModels
             this._userDialogs = userDialogs;
 
             // Resolved through DependencyService and not injected; the PlaybackFinished handler
-            // hides the player when a recording ends.
+            // hides the player when a recording ends, until the page is popped.
             _audioPlayback = DependencyService.Get<IAudioPlayback>();
-            _audioPlayback.PlaybackFinished += (sender, args) => { IsVisibleAudioPlayer = false; };
+            _audioPlayback.PlaybackFinished += HandlePlaybackFinished;
+            PageWasPopped += (sender, args) => { _audioPlayback.PlaybackFinished -= HandlePlaybackFinished; };
 
             FileItemTappedCommand = new Command(async (x) => await OnFileItemTapped(x), s => { return true; });
             FileItemDoubleTappedCommand = new Command(async (x) => await OnFileItemDoubleTapped(x), s => { return true; });
@@ -65,6 +66,8 @@ namespace ZenraTro.PageModels
             FileList = new ObservableRangeCollection<ImportFileViewModel>();
             FieldList = new ObservableCollection<UploadFieldViewModel>();
         }
+
+        void HandlePlaybackFinished(object sender, EventArgs args) { IsVisibleAudioPlayer = false; }
 
         public override void Init(object initData)
         {
@@ -251,9 +254,10 @@ namespace ZenraTro.PageModels
             if (sender is ImportFileViewModel)
             {
                 var vm = (ImportFileViewModel)sender;
-                // Toggles selection only. SelectedPhotoCount and IsVisiblePhotoSelector are not
-                // raised here, so a binding to them is not told of the change.
+                // Toggles selection; the selector's count and visibility derive from it.
                 vm.IsSelected = !vm.IsSelected;
+                RaisePropertyChanged(nameof(SelectedPhotoCount));
+                RaisePropertyChanged(nameof(IsVisiblePhotoSelector));
             }
             await Task.Delay(10);
         }

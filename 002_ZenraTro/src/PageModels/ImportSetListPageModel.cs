@@ -74,9 +74,7 @@ namespace ZenraTro.PageModels
 
 
 
-            // Re-runs save validation whenever the case id, confirmation or description changes. A
-            // description-only change sets CanExecuteSaveNewImportSet back to true, because the
-            // case id checks run only for the two case id properties.
+            // Re-runs save validation whenever the case id, confirmation or description changes.
             this.WhenAny(
                 HandleNewImportSetChanged,
                 x => x.NewCaseId,
@@ -93,7 +91,7 @@ namespace ZenraTro.PageModels
         private void HandleNewImportSetChanged(string propertyName)
         {
             var canExecute = true;
-            if(propertyName == nameof(NewCaseId) || propertyName == nameof(NewConfirmCaseId))
+            if(propertyName == nameof(NewCaseId) || propertyName == nameof(NewConfirmCaseId) || propertyName == nameof(NewImportSetDescription))
             {
                 canExecute = canExecute && !string.IsNullOrEmpty(NewCaseId);
                 if (canExecute && IsVisibleConfirmCaseId)
@@ -156,9 +154,8 @@ namespace ZenraTro.PageModels
             // messages are handled only while the page is visible.
             MessagingCenter.Subscribe<App, string>(this, AppMessages.ImportSetCompleted, async (s, a) =>
             {
-                // ReloadData() is called here, so the Task has already started before it reaches
-                // RunOnMainThreadAsync.
-                await DeviceHelper.RunOnMainThreadAsync(ReloadData());
+                // The message may come from another thread, so the reload starts on the main thread.
+                await DeviceHelper.RunOnMainThreadAsync(ReloadData);
             });
 
             MessagingCenter.Subscribe<HomePageModel, string>(this, AppMessages.ImportSetSummaryUpdated, async (m, x) =>
@@ -531,11 +528,11 @@ namespace ZenraTro.PageModels
                             this._importSetListStatusFilter = (string)p;
                             break;
                     }
-
-                    // These are raised from inside Task.Run, which is a thread-pool thread.
-                    RaisePropertyChanged(nameof(ImportSetList));
-                    RaisePropertyChanged(nameof(ImportSetListGrouped));
                 });
+
+                // Raised after the await, back on the main thread.
+                RaisePropertyChanged(nameof(ImportSetList));
+                RaisePropertyChanged(nameof(ImportSetListGrouped));
             }
             finally
             {

@@ -80,10 +80,8 @@ namespace ZenraTro.PageModels
             _audioPlayback = DependencyService.Get<IAudioPlayback>();
             _audioRecorder = DependencyService.Get<IAudioRecorderApp>();
             // Hides the player once a clip ends, so the view never shows a player with nothing
-            // playing.
-            _audioPlayback.PlaybackFinished += (sender, args) => {
-                IsVisibleAudioPlayer = false;
-            };
+            // playing. The handler is removed when the page is popped.
+            _audioPlayback.PlaybackFinished += HandlePlaybackFinished;
 
             // Each command's can-execute lambda reads a CanExecute property. The UI sees a new
             // value only after ChangeCanExecute is called on that command, which is why the
@@ -135,7 +133,7 @@ namespace ZenraTro.PageModels
         {
             bool isValid = true;
 
-            if (propertyName == "EditCaseId" || propertyName == "EditConfirmCaseId")
+            if (propertyName == "EditCaseId" || propertyName == "EditConfirmCaseId" || propertyName == "EditImportSetDescription")
             {
                 isValid = isValid && (!string.IsNullOrEmpty(this.EditCaseId));
                 if (isValid && IsVisibleConfirmCaseId)
@@ -158,6 +156,12 @@ namespace ZenraTro.PageModels
         void HandlePageWasPopped(object sender, EventArgs e)
         {
             var caseIdChanged = _caseId != _importSetModel.CaseId;
+            _audioPlayback.PlaybackFinished -= HandlePlaybackFinished;
+        }
+
+        void HandlePlaybackFinished(object sender, EventArgs args)
+        {
+            IsVisibleAudioPlayer = false;
         }
 
         /// <summary>
@@ -593,12 +597,12 @@ namespace ZenraTro.PageModels
         /// </summary>
         async Task OnAudio(object s)
         {
-            // The recorder is resolved again if the constructor got none. A null recorder passes
-            // the IsSupported check below, because null?.IsSupported is not false.
+            // The recorder is resolved again if the constructor got none. A null recorder counts
+            // as not supported.
             if (_audioRecorder == null)
                 _audioRecorder = DependencyService.Get<IAudioRecorderApp>();
 
-            if (_audioRecorder?.IsSupported == false)
+            if (_audioRecorder?.IsSupported != true)
             {
                 await _userDialogs.AlertAsync("Audio recorder is not availabe on this device");
                 return;
@@ -740,6 +744,7 @@ namespace ZenraTro.PageModels
                 if (result == 1)
                 {
                     this.CaseId = _importSetModel.CaseId;
+                    this.ConfirmCaseId = _importSetModel.CaseId;
                     this.ImportSetDescription = _importSetModel.Description;
 
                     this.RaisePropertyChanged("ImportSetModel");
@@ -749,6 +754,7 @@ namespace ZenraTro.PageModels
                     ((Command)this.EditImportCommand).ChangeCanExecute();
                     ((Command)this.SubmitImportCommand).ChangeCanExecute();
                     ((Command)this.CancelImportCommand).ChangeCanExecute();
+                    ((Command)this.CameraCommand).ChangeCanExecute();
                 }
             }
         }
@@ -940,6 +946,7 @@ namespace ZenraTro.PageModels
             var promptConfig = new PromptConfig() {
                 Title = "Edit Description",
                 Message = $"Update {SelectedPhotoCount} image files with",
+                Text = description,
             };
 
             var result = await _userDialogs.PromptAsync(promptConfig);
@@ -1045,6 +1052,7 @@ namespace ZenraTro.PageModels
             {
                 Title = "Edit Description",
                 Message = $"Update {SelectedAudioCount} audio files with",
+                Text = description,
             };
 
 
@@ -1550,6 +1558,7 @@ namespace ZenraTro.PageModels
                     RaisePropertyChanged("IsVisiblePhotoFileList");
                     RaisePropertyChanged("IsVisibleVideoFileList");
                     RaisePropertyChanged("IsVisiblePhotoSelector");
+                    RaisePropertyChanged("IsVisibleAudioSelector");
                 }
             }
         }

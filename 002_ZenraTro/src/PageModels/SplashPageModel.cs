@@ -251,9 +251,10 @@ namespace ZenraTro.PageModels
         public async Task OnSettingsAsync()
         {
             // This sets the backing field directly: IsBusy raises no PropertyChanged and only the
-            // settings command is refreshed.
+            // two commands are refreshed.
             _isBusy = true;
             _settingsCommand.ChangeCanExecute();
+            _retryCommand?.ChangeCanExecute();
 
             var result = await _userDialogs.PromptAsync(new PromptConfig()
             {
@@ -270,6 +271,7 @@ namespace ZenraTro.PageModels
 
             _isBusy = false;
             _settingsCommand.ChangeCanExecute();
+            _retryCommand?.ChangeCanExecute();
         }
 
 
@@ -297,7 +299,7 @@ namespace ZenraTro.PageModels
                 }
                 catch (Exception)
                 {
-                    throw;
+                    // A failure leaves isDeviceInitialized false, as a non-success code does.
                 }
                 finally
                 {
@@ -331,7 +333,7 @@ namespace ZenraTro.PageModels
                 }
                 catch (Exception)
                 {
-                    throw;
+                    // A failure leaves the stored registration to decide below.
                 }
                 finally
                 {
@@ -372,7 +374,8 @@ namespace ZenraTro.PageModels
                 await CoreMethods.PushPageModel<RegistrationPageModel>("Registration is required to use this app");
             }
 
-            return false;
+            // Not ready only when the retry option is shown, as for a disabled registration.
+            return !IsRetryVisible;
         }
 
         /// <summary>
@@ -418,9 +421,9 @@ namespace ZenraTro.PageModels
                 finally
                 {
                     _userDialogs.HideLoading();
-                    // This is set even when no device came back. In that case the DeviceId 0 check
-                    // below reports the server as unavailable.
-                    isDeviceInitialized = true;
+                    // Set only when a device id is known. Otherwise the DeviceId 0 check below
+                    // reports the server as unavailable, and a retry saves the device again.
+                    isDeviceInitialized = AppState.Current.DeviceId != 0;
                     IsBusy = false;
                 }
             }

@@ -390,7 +390,7 @@ namespace ZenraTro.Pages
             };
             Grid.SetColumn(photoEditButton, 3);
             Grid.SetColumnSpan(photoEditButton, 2);
-            photoEditButton.SetBinding(Button.CommandProperty, "PhotoDeleteSelectedCommand");
+            photoEditButton.SetBinding(Button.CommandProperty, "PhotoEditSelectedCommand");
             photoSelectorGrid.Children.Add(photoEditButton);
 
             var photoDeleteButton = new Button

@@ -223,7 +223,7 @@ namespace ZenraTro.Services
                 {
                     // Inserts ".thumbnail" before the extension, for example /x/photo.jpg becomes
                     // /x/photo.thumbnail.jpg.
-                    importFileModel.LocalThumbnailFilePath = fileinfo.FullName.Replace(fileinfo.Extension, $".thumbnail{fileinfo.Extension}");
+                    importFileModel.LocalThumbnailFilePath = Path.ChangeExtension(fileinfo.FullName, $".thumbnail{fileinfo.Extension}");
 
                     // An existing thumbnail is reused and not regenerated.
                     if (!File.Exists(importFileModel.LocalThumbnailFilePath))
@@ -544,7 +544,7 @@ namespace ZenraTro.Services
 
         /// <summary>
         /// Posts the registration with the shared HttpClient instead of Refit. Returns null when
-        /// the device is offline, the server is unreachable or an exception is thrown.
+        /// the device is offline, the server is unreachable or refuses, or an exception is thrown.
         /// </summary>
         public async Task<RegistrationResource> Register(NewRegistrationDto newRegistrationInfo)
         {
@@ -572,7 +572,7 @@ namespace ZenraTro.Services
                         {
                             resultContent = await resultHttpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-                            createdRegistration = JsonConvert.DeserializeObject<RegistrationResource>(resultContent);
+                            System.Console.WriteLine(resultContent);
                         }
                     }
                 }
@@ -655,6 +655,10 @@ namespace ZenraTro.Services
                             // Unlike the other handlers, a null or unreadable error body gives an
                             // empty message here.
                             return (ResponseCode.Error, error?.ErrorMessage ?? string.Empty);
+                        }
+                        catch (Exception ex)
+                        {
+                            return (ResponseCode.Error, ex.Message);
                         }
 
                         return (ResponseCode.Success, string.Empty);
