@@ -67,7 +67,10 @@ namespace ZenraTro.PageModels
             FieldList = new ObservableCollection<UploadFieldViewModel>();
         }
 
-        void HandlePlaybackFinished(object sender, EventArgs args) { IsVisibleAudioPlayer = false; }
+        void HandlePlaybackFinished(object sender, EventArgs args)
+        {
+            IsVisibleAudioPlayer = false;
+        }
 
         public override void Init(object initData)
         {
