@@ -1,4 +1,4 @@
-// Stand-in for Android (Mono.Android): only the types and members that 001_ZenraTroDroid calls.
+// Stand-in for Android (Mono.Android): only the types and members that ZenraTroDroid calls.
 // The phone has one other app, a sound recorder for RecordSoundAction, which asks on the screen
 // for a recording's path and hands it back through OnActivityResult. MediaPlayer plays no sound
 // but keeps a player's real states and time; WAV files give their real durations.
