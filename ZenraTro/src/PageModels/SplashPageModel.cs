@@ -59,7 +59,7 @@ namespace ZenraTro.PageModels
         /// <summary>
         /// Opens the server URL prompt. It is disabled while busy.
         /// </summary>
-        public Command SettingsCommnad
+        public Command SettingsCommand
         {
             get
             {
