@@ -35,11 +35,11 @@ namespace ZenraTro
             // page by this mapper.
             FreshPageModelResolver.PageModelMapper = new MyFreshPageModelMapper();
 
-            var page = FreshPageModelResolver.ResolvePageModel<HomePageModel>();
-            FreshNavigationContainer container = new FreshNavigationContainer(page, "MainContainer");
+            var homePage = FreshPageModelResolver.ResolvePageModel<HomePageModel>();
+            FreshNavigationContainer container = new FreshNavigationContainer(homePage, "MainContainer");
 
-            var page2 = FreshPageModelResolver.ResolvePageModel<SplashPageModel>();
-            FreshNavigationContainer navigationContainer = new FreshNavigationContainer(page2, "SplashContainer");
+            var splashPage = FreshPageModelResolver.ResolvePageModel<SplashPageModel>();
+            FreshNavigationContainer navigationContainer = new FreshNavigationContainer(splashPage, "SplashContainer");
             // Only the splash container becomes MainPage; the "MainContainer" one is built but not
             // shown here.
             MainPage = navigationContainer;

@@ -157,9 +157,9 @@ namespace ZenraTro.PageModels
                 IsNewImportSet = true;
                 SaveActionText = "Add";
             }
-            else if (initData is ImportSetModel)
+            else if (initData is ImportSetModel importSet)
             {
-                this.ImportSet = (ImportSetModel)initData;
+                this.ImportSet = importSet;
                 _originalValues = (ImportSet.CaseId, ImportSet.Description);
                 ConfirmCaseId = ImportSet.CaseId;
                 IsNewImportSet = false;
@@ -198,11 +198,7 @@ namespace ZenraTro.PageModels
         {
             if (IsNewImportSet)
             {
-                NewImportSetPageModel.InitOptions initOptions = new NewImportSetPageModel.InitOptions
-                {
-                    Model = await _importManager.CreateImportSet(ImportSet.CaseId, ImportSet.Description)
-                };
-                ImportSet = initOptions.Model;
+                ImportSet = await _importManager.CreateImportSet(ImportSet.CaseId, ImportSet.Description);
             }
             else
             {

@@ -83,18 +83,17 @@ namespace ZenraTro.PageModels
 
             // Both init types set _importSetModel. Any other init type leaves it null, and the
             // CaseId line below would then throw.
-            if (initData is ImportSetModel)
+            if (initData is ImportSetModel importSetModel)
             {
-                _importSetModel = (ImportSetModel)initData;
+                _importSetModel = importSetModel;
             }
 
-            if (initData is ImportSetViewModel)
+            if (initData is ImportSetViewModel importSetViewModel)
             {
-                ImportSetViewModel isVm = (ImportSetViewModel)initData;
-                _importSetModel = isVm.Model;
+                _importSetModel = importSetViewModel.Model;
                 // Files carried by the view model show at once; ReloadData later clears them and
                 // loads the stored list.
-                FileList.AddRange(isVm.FileList, NotifyCollectionChangedAction.Add);
+                FileList.AddRange(importSetViewModel.FileList, NotifyCollectionChangedAction.Add);
             }
 
             CaseId = _importSetModel.CaseId;
@@ -150,11 +149,11 @@ namespace ZenraTro.PageModels
             {
                 // Waits for the repository to finish initialising before it is queried.
                 await _localRepository.Initialization;
-                var nfvm = from m in await _localRepository.GetImportFilesByLocalImportSetId(_importSetModel.LocalImportSetId)
-                           select new ImportFileViewModel(m);
+                var fileViewModels = from m in await _localRepository.GetImportFilesByLocalImportSetId(_importSetModel.LocalImportSetId)
+                                     select new ImportFileViewModel(m);
 
                 FileList.Clear();
-                FileList.AddRange(nfvm, NotifyCollectionChangedAction.Add);
+                FileList.AddRange(fileViewModels, NotifyCollectionChangedAction.Add);
 
                 // The type lists and counts are computed from FileList on each read, so each must
                 // be raised by name for bindings to refresh after a reload.
@@ -176,9 +175,8 @@ namespace ZenraTro.PageModels
 
         private async Task OnPlayAudio(object sender)
         {
-            if (sender is ImportFileViewModel)
+            if (sender is ImportFileViewModel vm)
             {
-                var vm = (ImportFileViewModel)sender;
 
                 try
                 {
@@ -208,9 +206,8 @@ namespace ZenraTro.PageModels
 
         private async Task OnFileItemTapped(object sender)
         {
-            if (sender is ImportFileViewModel)
+            if (sender is ImportFileViewModel vm)
             {
-                var vm = (ImportFileViewModel)sender;
 
                 try
                 {
@@ -224,7 +221,7 @@ namespace ZenraTro.PageModels
                             // The start photo is found by file name, so two images with the same
                             // name open at the first match. If the tapped item is not in the list
                             // the index is -1.
-                            int index = items.FindIndex(p => p.Title == ((ImportFileViewModel)sender).FileName);
+                            int index = items.FindIndex(p => p.Title == vm.FileName);
                             new PhotoBrowser()
                             {
                                 Photos = items,
@@ -254,9 +251,8 @@ namespace ZenraTro.PageModels
 
         private async Task OnFileItemDoubleTapped(object sender)
         {
-            if (sender is ImportFileViewModel)
+            if (sender is ImportFileViewModel vm)
             {
-                var vm = (ImportFileViewModel)sender;
                 // Toggles selection; the selector's count and visibility derive from it.
                 vm.IsSelected = !vm.IsSelected;
                 RaisePropertyChanged(nameof(SelectedPhotoCount));
@@ -433,7 +429,7 @@ namespace ZenraTro.PageModels
             }
         }
 
-    public string ConfirmCaseId
+        public string ConfirmCaseId
         {
             get { return _confirmCaseId; }
             set
@@ -503,7 +499,7 @@ namespace ZenraTro.PageModels
                 double p = 0;
                 if (_importSetModel.FileCount > 0)
                 {
-                    p = (double)(_importSetModel.UploadedCount) / (double)(_importSetModel.FileCount);
+                    p = (double)_importSetModel.UploadedCount / _importSetModel.FileCount;
                 }
 
                 return p;
@@ -520,7 +516,7 @@ namespace ZenraTro.PageModels
                 double p = 0;
                 if (_importSetModel.FileCount > 0)
                 {
-                    p = (double)(_importSetModel.ImportedCount) / (double)(_importSetModel.FileCount);
+                    p = (double)_importSetModel.ImportedCount / _importSetModel.FileCount;
                 }
 
                 return p;

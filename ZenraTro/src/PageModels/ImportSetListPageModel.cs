@@ -26,7 +26,7 @@ namespace ZenraTro.PageModels
         private List<ImportSetViewModel> _importSetViewModelList;
         private ImportSetViewModel _selectedImportSet;
         private bool _isRefreshing;
-        private bool _isVisibeNewImportDataView;
+        private bool _isVisibleNewImportDataView;
         private string _newCaseId;
         private string _newConfirmCaseId;
         private string _newImportSetDescription;
@@ -120,9 +120,9 @@ namespace ZenraTro.PageModels
 
             // A string passed in at navigation becomes the initial status filter. Any other
             // initData leaves the current filter as it is.
-            if (initData is string)
+            if (initData is string statusFilter)
             {
-                this._importSetListStatusFilter = ((string)initData);
+                this._importSetListStatusFilter = statusFilter;
             }
             
             // The reload is deferred to ViewIsAppearing, not run here, so data loads when the page
@@ -325,12 +325,12 @@ namespace ZenraTro.PageModels
 
         public bool IsVisibleNewImportDataView
         {
-            get => _isVisibeNewImportDataView;
+            get => _isVisibleNewImportDataView;
             set
             {
-                if(_isVisibeNewImportDataView != value)
+                if(_isVisibleNewImportDataView != value)
                 {
-                    _isVisibeNewImportDataView = value;
+                    _isVisibleNewImportDataView = value;
                     RaisePropertyChanged(nameof(IsVisibleNewImportDataView));
                 }
             }

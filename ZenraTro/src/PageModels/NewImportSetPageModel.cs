@@ -155,7 +155,6 @@ namespace ZenraTro.PageModels
 
         void HandlePageWasPopped(object sender, EventArgs e)
         {
-            var caseIdChanged = _caseId != _importSetModel.CaseId;
             _audioPlayback.PlaybackFinished -= HandlePlaybackFinished;
         }
 
@@ -185,23 +184,21 @@ namespace ZenraTro.PageModels
 
             // Order matters: each branch sets _importSetModel, and every line after this block
             // reads from it.
-            if (initData is ImportSetModel)
+            if (initData is ImportSetModel importSetModel)
             {
-                _importSetModel = (ImportSetModel)initData;
+                _importSetModel = importSetModel;
             }
-            else if (initData is ImportSetViewModel)
+            else if (initData is ImportSetViewModel importSetViewModel)
             {
-                _importSetModel = ((ImportSetViewModel)initData).Model;
+                _importSetModel = importSetViewModel.Model;
                 // Preloaded files are shown at once. ViewIsAppearing may still reload them from
                 // the repository when the set has files.
-                FileList.AddRange(((ImportSetViewModel)initData).FileList);
+                FileList.AddRange(importSetViewModel.FileList);
 
             }
-            else if (initData is InitOptions)
+            else if (initData is InitOptions options)
             {
-                var options = (InitOptions)initData;
-
-                _importSetModel = ((InitOptions)initData).Model;
+                _importSetModel = options.Model;
                 // The action is kept until the view appears, because the camera, gallery and
                 // recorder need a visible page.
                 _initAction = options.InitAction;
@@ -393,7 +390,6 @@ namespace ZenraTro.PageModels
             {
                 try
                 {
-                    ImportFileViewModel file = (ImportFileViewModel)sender;
                     if (fileViewModel.FileType == "IMAGE")
                     {
                         int photoCount = PhotoFilesCount;
@@ -410,14 +406,14 @@ namespace ZenraTro.PageModels
                                 p.Title = $"{(index + 1)} / {photoCount}{Environment.NewLine}{f.Caption}";
                                 return p;
                             }).ToList();
-                        int startIndex = photos.FindIndex(p => p.URL == $"file:///{file.Model.LocalFilePath}");
-                        var pages = new Stormlion.PhotoBrowser.PhotoBrowser()
+                        int startIndex = photos.FindIndex(p => p.URL == $"file:///{fileViewModel.Model.LocalFilePath}");
+                        var photoBrowser = new Stormlion.PhotoBrowser.PhotoBrowser()
                         {
                             Photos = photos,
                             ActionButtonPressed = (index) => { Stormlion.PhotoBrowser.PhotoBrowser.Close(); },
                             StartIndex = startIndex,
                         };
-                        pages.Show();
+                        photoBrowser.Show();
                     }
                     else if (fileViewModel.FileType == "AUDIO")
                     {
@@ -506,7 +502,7 @@ namespace ZenraTro.PageModels
                 var importFileViewModel = new ImportFileViewModel(importFile);
                 FileList?.Add(importFileViewModel);
 
-                ((IDisposable)f).Dispose();
+                f.Dispose();
             }
 
             RaisePropertyChanged("PhotoFilesCount");
@@ -522,11 +518,10 @@ namespace ZenraTro.PageModels
         {
             get
             {
-                bool result = !string.IsNullOrEmpty(_caseId)
+                return !string.IsNullOrEmpty(_caseId)
                     && !string.IsNullOrEmpty(_confirmCaseId)
                     && string.Compare(_caseId, _confirmCaseId, true) == 0
                     && (CrossMedia.Current.IsCameraAvailable && CrossMedia.Current.IsTakePhotoSupported);
-                return result;
             }
         }
 
@@ -547,13 +542,11 @@ namespace ZenraTro.PageModels
 
             SelectedFileType = "IMAGE";
 
-            Task<MediaFile> getPhotoTask = CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+            var mediaFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
             {
                 RotateImage = true,
                 SaveMetaData = true
             });
-
-            var mediaFile = await getPhotoTask;
 
             SelectedFileType = "IMAGE";
 
@@ -580,7 +573,7 @@ namespace ZenraTro.PageModels
 
             ((Command)SubmitImportCommand).ChangeCanExecute();
 
-            ((IDisposable)mediaFile).Dispose();
+            mediaFile.Dispose();
         }
         public bool CanExecuteGallery
         {
@@ -610,12 +603,12 @@ namespace ZenraTro.PageModels
 
             SelectedFileType = "AUDIO";
 
-            var r = await _audioRecorder.TakeAudioFile();
-            if (r == null || string.IsNullOrEmpty(r.FilePath))
+            var recording = await _audioRecorder.TakeAudioFile();
+            if (recording == null || string.IsNullOrEmpty(recording.FilePath))
             {
                 return;
             }
-            string filePath = r.FilePath;
+            string filePath = recording.FilePath;
 
             var fileInfo = new FileInfo(filePath);
             // The recording is moved into the documents folder. If the move throws, the original
@@ -633,10 +626,10 @@ namespace ZenraTro.PageModels
                 }
             }
 
-            string description = ((PromptResult)await _userDialogs.PromptAsync("Description", "Add Audio File", "Ok", "Skip", string.Empty)).Value;
+            string description = (await _userDialogs.PromptAsync("Description", "Add Audio File", "Ok", "Skip", string.Empty)).Value;
 
             var fileViewModel = new ImportFileViewModel(
-                await _importManager.AddImportFileAsync(_importSetModel, filePath, "AUDIO", string.Empty, description, r.Duration)
+                await _importManager.AddImportFileAsync(_importSetModel, filePath, "AUDIO", string.Empty, description, recording.Duration)
             );
             FileList?.Add(fileViewModel);
 
@@ -954,12 +947,12 @@ namespace ZenraTro.PageModels
             if (result.Ok)
             {
                 var tasks = new List<Task>();
-                foreach (var r in selectedFiles)
+                foreach (var file in selectedFiles)
                 {
-                    r.Model.Description = result.Text;
+                    file.Model.Description = result.Text;
                     // Saves run concurrently and are awaited together. One failing save faults
                     // WhenAll after the others have been started.
-                    tasks.Add(_localRepository.SaveImportFileAsync(r.Model));
+                    tasks.Add(_localRepository.SaveImportFileAsync(file.Model));
                 }
 
                 await Task.WhenAll(tasks);
@@ -1061,10 +1054,10 @@ namespace ZenraTro.PageModels
             if (result.Ok)
             {
                 var tasks = new List<Task>();
-                foreach (var r in selectedFiles)
+                foreach (var file in selectedFiles)
                 {
-                    r.Model.Description = result.Text;
-                    tasks.Add(_localRepository.SaveImportFileAsync(r.Model));
+                    file.Model.Description = result.Text;
+                    tasks.Add(_localRepository.SaveImportFileAsync(file.Model));
                 }
 
                 await Task.WhenAll(tasks);

@@ -191,10 +191,9 @@ namespace ZenraTro.PageModels
             // Receives what a popped page returned: either a RegistrationResource or a status
             // string. Status is matched case-insensitively, and other values leave the page
             // unchanged.
-            if (value is RegistrationResource)
+            if (value is RegistrationResource registration)
             {
-                var registration = value as RegistrationResource;
-                switch (registration?.Status?.ToUpper())
+                switch (registration.Status?.ToUpper())
                 {
                     case "REGISTERED":
                         CoreMethods.SwitchOutRootNavigation("MainContainer");
@@ -328,8 +327,8 @@ namespace ZenraTro.PageModels
                     IsBusy = true;
 
                     // The status is read afterwards from AppState.Current.RegistrationInfo, not
-                    // from this result.
-                    var result = await _importManager.VerifyRegistration();
+                    // from the result of this call.
+                    await _importManager.VerifyRegistration();
                 }
                 catch (Exception)
                 {
