@@ -55,17 +55,13 @@ namespace ZenraTro
             // above. A JSON "null" can still set it to null.
             try {
                 
-                DeviceResource deviceInfo = JsonConvert.DeserializeObject<DeviceResource> ((string)Application.Current.Properties ["CurrentDeviceInfo"]);
-                
-                this.DeviceInfo = deviceInfo;
+                this.DeviceInfo = JsonConvert.DeserializeObject<DeviceResource> ((string)Application.Current.Properties ["CurrentDeviceInfo"]);
             }
             catch {}
 
             try {
                 
-                RegistrationResource registrationInfo = JsonConvert.DeserializeObject<RegistrationResource> ((string)Application.Current.Properties ["CurrentRegistrationInfo"]);
-                
-                this.RegistrationInfo = registrationInfo;
+                this.RegistrationInfo = JsonConvert.DeserializeObject<RegistrationResource> ((string)Application.Current.Properties ["CurrentRegistrationInfo"]);
             }
             catch (Exception) {}
             

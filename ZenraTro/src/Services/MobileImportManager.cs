@@ -134,9 +134,7 @@ namespace ZenraTro.Services
             {
                 foreach (var importFile in importFiles)
                 {
-                    var importStatus = "SUBMITTED";
-
-                    importFile.Status = importStatus;
+                    importFile.Status = "SUBMITTED";
                     await this._localRepository.SaveImportFileAsync(importFile)
                         .ConfigureAwait(false);
                 }
@@ -144,10 +142,7 @@ namespace ZenraTro.Services
 
             // Files and set get different statuses: files become SUBMITTED while the set becomes
             // PENDING.
-            var importStatus2 = "PENDING";
-
-
-            importSetModel.Status = importStatus2;
+            importSetModel.Status = "PENDING";
             importSetModel.FileCount = importFiles == null ? 0 : importFiles.Count;
             // The upload counter is reset, so submitting a set again starts the count from zero.
             importSetModel.UploadedCount = 0;
@@ -269,9 +264,9 @@ namespace ZenraTro.Services
         {
             if (importSetModel != null && importFileModel != null)
             {
-                int left = await _localRepository.DeleteImportFileAsync(importFileModel).ConfigureAwait(false);
+                int deletedRows = await _localRepository.DeleteImportFileAsync(importFileModel).ConfigureAwait(false);
                 // The file is treated as removed only when exactly one row was affected.
-                if (left == 1)
+                if (deletedRows == 1)
                 {
                     TryDeleteFile(importFileModel.LocalThumbnailFilePath);
                     TryDeleteFile(importFileModel.LocalFilePath);
@@ -344,8 +339,8 @@ namespace ZenraTro.Services
         /// </summary>
         public async Task<bool> SaveImportSet(ImportSetModel importSetModel)
         {
-            int newCountOfFiles = await _localRepository.SaveImportSetAsync(importSetModel).ConfigureAwait(false);
-            if (newCountOfFiles == 1)
+            int savedRows = await _localRepository.SaveImportSetAsync(importSetModel).ConfigureAwait(false);
+            if (savedRows == 1)
             {
                 return true;
             }
@@ -425,7 +420,6 @@ namespace ZenraTro.Services
                                 }
                                 catch (ApiException failResult)
                                 {
-                                    var statusCode = failResult.StatusCode;
                                     ApiErrorResponse error = failResult.GetContentAs<ApiErrorResponse>();
 
                                     serviceResponse.Code = ResponseCode.Error;
@@ -442,7 +436,6 @@ namespace ZenraTro.Services
                     }
                     catch (ApiException failResult)
                     {
-                        var statusCode = failResult.StatusCode;
                         ApiErrorResponse error = failResult.GetContentAs<ApiErrorResponse>();
 
                         serviceResponse.Code = ResponseCode.Error;
@@ -497,7 +490,6 @@ namespace ZenraTro.Services
                                     }
                                     catch (ApiException failResult)
                                     {
-                                        var statusCode = failResult.StatusCode;
                                         ApiErrorResponse error = failResult.GetContentAs<ApiErrorResponse>();
 
                                         return (ResponseCode.Error, error.ErrorMessage);
@@ -522,7 +514,6 @@ namespace ZenraTro.Services
                         }
                         catch (ApiException failResult)
                         {
-                            var statusCode = failResult.StatusCode;
                             ApiErrorResponse error = failResult.GetContentAs<ApiErrorResponse>();
 
                             return (ResponseCode.Error, error.ErrorMessage);
@@ -649,7 +640,6 @@ namespace ZenraTro.Services
                         }
                         catch (ApiException failResult)
                         {
-                            var statusCode = failResult.StatusCode;
                             ApiErrorResponse error = failResult.GetContentAs<ApiErrorResponse>();
 
                             // Unlike the other handlers, a null or unreadable error body gives an
@@ -709,7 +699,6 @@ namespace ZenraTro.Services
                         }
                         catch (ApiException failResult)
                         {
-                            var statusCode = failResult.StatusCode;
                             ApiErrorResponse error = failResult.GetContentAs<ApiErrorResponse>();
                             return (ResponseCode.Error, error.ErrorMessage);
                         }
