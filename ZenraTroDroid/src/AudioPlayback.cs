@@ -75,7 +75,6 @@ namespace ZenraTro.Droid
         /// </summary>
         private void RaisePlaybackFinished()
         {
-            string audioFilePath = _audioFilePath;
             object locker = new object();
             Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
             {
@@ -135,9 +134,7 @@ namespace ZenraTro.Droid
                 }
             }
 
-            // True only if the player actually began playing; false if it was already playing when
-            // this method returned without starting it is not the case, since IsPlaying would then
-            // be true.
+            // True when the player is playing once this call returns.
             return _player.IsPlaying;
         }
 

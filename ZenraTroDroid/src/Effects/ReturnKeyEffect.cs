@@ -33,14 +33,13 @@ namespace ZenraTro.Droid.Effects
 
         private void UnsetKeyboardReturnButton()
         {
-            var editText = Control as FormsEditText;
             // The control may already be disposed at detach; that exception is logged and ignored.
             try
             {               
-                if (Control is FormsEditText editText2)
+                if (Control is FormsEditText editText)
                 {
                     // Empty text maps to Done, so detaching leaves the Done action.
-                    editText2.ImeOptions = this.GetKeyboardButtonType(string.Empty);
+                    editText.ImeOptions = this.GetKeyboardButtonType(string.Empty);
                 }
             }
             catch (ObjectDisposedException obex)
