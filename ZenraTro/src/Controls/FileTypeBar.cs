@@ -22,13 +22,13 @@ namespace ZenraTro.Controls
         static readonly string[] Types = { FileTypeValues.ImageFile, FileTypeValues.AudioFile, FileTypeValues.VideoFile };
         static readonly string[] Names = { "Photos", "Audio", "Video" };
 
-        readonly Label[] _counts = new Label[3];
-        readonly StackLayout[] _tabs = new StackLayout[3];
+        readonly Label[] _counts = new Label[Types.Length];
+        readonly StackLayout[] _tabs = new StackLayout[Types.Length];
 
         public FileTypeBar()
         {
             var grid = new Grid { ColumnSpacing = 0 };
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Types.Length; i++)
             {
                 var type = Types[i];
                 _counts[i] = new Label { Text = "0" };
