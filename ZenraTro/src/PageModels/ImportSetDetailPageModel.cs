@@ -36,7 +36,7 @@ namespace ZenraTro.PageModels
         bool _isVisibleAudioPlayer;
         string _selectedFileType = "IMAGE";
         string _expandHideDetailText;
-        bool _isDetailVisible;
+        bool _isVisibleDetail;
         string _caseIdPlaceholder;
         string _caseIdLabel;
         string _confirmCaseIdLabel;
@@ -330,12 +330,12 @@ namespace ZenraTro.PageModels
 
         public bool IsVisibleDetail
         {
-            get { return _isDetailVisible; }
+            get { return _isVisibleDetail; }
             set
             {
-                if (_isDetailVisible != value)
+                if (_isVisibleDetail != value)
                 {
-                    _isDetailVisible = value;
+                    _isVisibleDetail = value;
                     RaisePropertyChanged(nameof(IsVisibleDetail));
                 }
             }

@@ -277,10 +277,10 @@ namespace ZenraTro.Services
                     await _localRepository.SaveImportSetAsync(importSetModel).ConfigureAwait(false);
 
 
-                    var filesummary = await this.GetImportFileStatusSummary(importSetModel).ConfigureAwait(false);
-                    importSetModel.FileCount = filesummary.AllCount;
-                    importSetModel.UploadedCount = filesummary.UploadedCount;
-                    importSetModel.ImportedCount = filesummary.ImportedCount;
+                    var fileSummary = await this.GetImportFileStatusSummary(importSetModel).ConfigureAwait(false);
+                    importSetModel.FileCount = fileSummary.AllCount;
+                    importSetModel.UploadedCount = fileSummary.UploadedCount;
+                    importSetModel.ImportedCount = fileSummary.ImportedCount;
 
                     return true;
                 }
