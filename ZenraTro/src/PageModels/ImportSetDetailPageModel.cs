@@ -177,7 +177,6 @@ namespace ZenraTro.PageModels
         {
             if (sender is ImportFileViewModel vm)
             {
-
                 try
                 {
                     if (vm.FileType == "AUDIO" && _audioPlayback != null)
@@ -208,7 +207,6 @@ namespace ZenraTro.PageModels
         {
             if (sender is ImportFileViewModel vm)
             {
-
                 try
                 {
                     switch (vm.FileType)
